@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Keno.Constants;
+using static Keno.Constants;
 
 namespace Keno
 {

@@ -1,0 +1,597 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Facebook.Unity;
+using UnityEngine;
+
+namespace Keno
+{
+	// The player's session and the game info, read from RalnoNix's files
+	public class Data
+	{
+		#region Nested Types
+		public delegate void VIPRewardCallback();
+
+		public class Room
+		{
+			public double MaxBet;
+			public double[] Bets;
+			// Spots ("1".."10") -> "first"/"second" -> [matching, non-matching, random]
+			public Dictionary<string, object> Logic;
+		}
+
+		public class DealOfTheDay
+		{
+			public List<string> ImagesNames;
+			public float Duration;
+		}
+
+		public class InAppProduct
+		{
+			public string ID;
+			public int TotalReward;
+		}
+
+		public class MoreGame
+		{
+			public int Status;
+			public string ObjectCode;
+			public string Url;
+			public string GameName;
+		}
+		#endregion
+
+		#region Declarations
+		public static VIPRewardCallback VIPRewardAvailableCallback;
+
+		private static Data mInstance;
+		public static Data Instance
+		{
+			get
+			{
+				if (mInstance == null)
+				{
+					mInstance = new Data();
+				}
+				return mInstance;
+			}
+		}
+
+		// Player
+		public string nameOfPlayer = string.Empty;
+		public string dateOfJoining = string.Empty;
+		public long m_CashInCents = 0;
+		public int m_Level = 1;
+		public int m_XP = 0;
+		public int m_AvatarId = 3;
+		public int m_TemporaryChips = 0;
+		public int m_FacebookConnectCount = 0;
+		public bool isFacebookFirstLaunch = false;
+		public bool isPremiumUser = false;
+		public bool canShowRateUsAlert = true;
+
+		// Settings
+		public bool isMusicOn = true;
+		public bool isSoundsOn = true;
+		public bool isNotificationOn = true;
+
+		// Spin wheel and special bonus
+		public float m_SpinWheelTimer = 0;
+		public int m_SpinCount = 0;
+		public int m_LastSpinTimeStamp = 0;
+		public int m_DayCountSinceCame = 0;
+		public float m_SpecialBonusTimer = 0;
+
+		// VIP
+		public int m_VIPLevel = 0;
+		public int m_VIPDaysLeft = 0;
+		public float m_VIPTimer = 0;
+		public int m_LastVIPRewardTS = 0;
+
+		private bool mIsVIPRewardAvailable = false;
+		public bool isVIPRewardAvailable
+		{
+			get { return mIsVIPRewardAvailable; }
+			set
+			{
+				if (mIsVIPRewardAvailable != value)
+				{
+					mIsVIPRewardAvailable = value;
+					if (VIPRewardAvailableCallback != null)
+					{
+						VIPRewardAvailableCallback();
+					}
+				}
+			}
+		}
+
+		// Calendar
+		public int m_CalendarDays = 0;
+		public int m_LastCalendarShownTS = 0;
+		public bool isCalendarRewardAvailable = false;
+		public float m_OneDayTimer = 0;
+
+		// Deal of the day
+		public int m_DealOfTheDayIndex = 0;
+		public float m_CurrentDealTimer = 0;
+		public float m_DealOfTheDayTimer = 0;
+
+		// Game info
+		public List<Room> m_Rooms = new List<Room>();
+		public List<DealOfTheDay> m_Deals = new List<DealOfTheDay>();
+		public List<InAppProduct> inAppProductsList = new List<InAppProduct>();
+		public List<MoreGame> m_MoreGames = new List<MoreGame>();
+		public List<string> m_BannerImagesNames = new List<string>();
+		public List<int> m_SpinWheelRewards = new List<int>();
+		public int[] m_NoOfBonusRounds = new int[4];
+		public int m_AdsReward = 0;
+		public float m_DelayForDealOfTheDay = 0;
+		public int m_SandBoxMode = 0;
+
+		// Spots -> hits -> pay per credit
+		private Dictionary<int, Dictionary<int, int>> payTable = new Dictionary<int, Dictionary<int, int>>();
+		private double startingCash = 0;
+		#endregion
+
+		#region PlayerPrefs
+		public int GameInfoVersion
+		{
+			get { return PlayerPrefs.GetInt("GameInfoVersion", 0); }
+			set { PlayerPrefs.SetInt("GameInfoVersion", value); PlayerPrefs.Save(); }
+		}
+
+		public int GameImagesResetTimestamp
+		{
+			get { return PlayerPrefs.GetInt("GameImagesResetTimestamp", 0); }
+			set { PlayerPrefs.SetInt("GameImagesResetTimestamp", value); PlayerPrefs.Save(); }
+		}
+
+		public bool isFirstLaunch
+		{
+			get { return PlayerPrefs.GetInt("isFirstLaunch", 1) == 1; }
+			set { PlayerPrefs.SetInt("isFirstLaunch", value ? 1 : 0); PlayerPrefs.Save(); }
+		}
+
+		// Ids of the scheduled local notifications, slots 1..4; -1 when none
+		public int GetNotificationID(int index)
+		{
+			return PlayerPrefs.GetInt("NotificationID" + index, -1);
+		}
+
+		public void SetNotificationID(int index, int notificationID)
+		{
+			PlayerPrefs.SetInt("NotificationID" + index, notificationID);
+			PlayerPrefs.Save();
+		}
+		#endregion
+
+		#region Facebook
+		public string FacebookID
+		{
+			get { return FB.IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : string.Empty; }
+		}
+
+		public string FacebookName
+		{
+			get { return FB.IsLoggedIn ? FacebookManager.Instance.userName : string.Empty; }
+		}
+		#endregion
+
+		#region Game Info
+		// Reads the game info into the fields. Returns true only when the game must stop: this version is no longer
+		// supported, so the force-update popup is shown instead.
+		public bool RefineGameInfo()
+		{
+			Dictionary<string, object> gameInfo = RalnoNix.Instance.GetGameInfoDictionary();
+			if (gameInfo == null)
+			{
+				Debug.LogWarning("No game info to refine.");
+				return false;
+			}
+
+			Dictionary<string, object> masterValues = GetDictionary(gameInfo, "masterValues");
+			if (!IsVersionSupported(masterValues.ContainsKey("supportedVersions") ? masterValues["supportedVersions"] : null))
+			{
+				Globals.Instance.Instantiate<ForceUpdate>("Force-Update").Initialize(GetString(masterValues, "forceUpdateMessage", string.Empty),
+					GetString(masterValues, "storeUrl", string.Empty));
+				return true;
+			}
+
+			startingCash = GetDouble(masterValues, "startingCash", 0);
+			m_AdsReward = GetInt(masterValues, "adsReward", 0);
+			m_DelayForDealOfTheDay = GetFloat(masterValues, "delayForDealOfTheDay", 0);
+			m_SandBoxMode = GetInt(masterValues, "sandBoxMode", 0);
+
+			// Rooms, in the order of RoomTypes
+			m_Rooms = new List<Room>();
+			foreach (object roomObject in GetList(gameInfo, "rooms"))
+			{
+				Dictionary<string, object> roomDictionary = roomObject as Dictionary<string, object>;
+				if (roomDictionary == null) { continue; }
+
+				List<object> bets = GetList(roomDictionary, "bets");
+				Room room = new Room();
+				room.MaxBet = GetDouble(roomDictionary, "maxBet", 0);
+				room.Bets = new double[bets.Count];
+				for (int i = 0; i < bets.Count; i++)
+				{
+					room.Bets[i] = Convert.ToDouble(bets[i], CultureInfo.InvariantCulture);
+				}
+				room.Logic = GetDictionary(roomDictionary, "logic");
+				m_Rooms.Add(room);
+			}
+
+			// Pay table
+			payTable = new Dictionary<int, Dictionary<int, int>>();
+			foreach (KeyValuePair<string, object> spots in GetDictionary(gameInfo, "payTable"))
+			{
+				Dictionary<string, object> pays = spots.Value as Dictionary<string, object>;
+				if (pays == null) { continue; }
+
+				Dictionary<int, int> hitsToPay = new Dictionary<int, int>();
+				foreach (KeyValuePair<string, object> pay in pays)
+				{
+					hitsToPay[ParseInt(pay.Key)] = Convert.ToInt32(pay.Value, CultureInfo.InvariantCulture);
+				}
+				payTable[ParseInt(spots.Key)] = hitsToPay;
+			}
+
+			// Bonus rounds, indexed by cards played - 1
+			m_NoOfBonusRounds = new int[4];
+			List<object> bonusRounds = GetList(gameInfo, "bonusRounds");
+			for (int i = 0; i < bonusRounds.Count && i < m_NoOfBonusRounds.Length; i++)
+			{
+				m_NoOfBonusRounds[i] = Convert.ToInt32(bonusRounds[i], CultureInfo.InvariantCulture);
+			}
+
+			// Deals of the day
+			m_Deals = new List<DealOfTheDay>();
+			foreach (object dealObject in GetList(gameInfo, "deals"))
+			{
+				Dictionary<string, object> dealDictionary = dealObject as Dictionary<string, object>;
+				if (dealDictionary == null) { continue; }
+
+				DealOfTheDay deal = new DealOfTheDay();
+				deal.ImagesNames = GetStringList(dealDictionary, "images");
+				deal.Duration = GetFloat(dealDictionary, "duration", 0);
+				m_Deals.Add(deal);
+			}
+
+			// In-app products: the store packs, then one per deal, then the spin sales
+			inAppProductsList = new List<InAppProduct>();
+			foreach (object productObject in GetList(gameInfo, "inAppProducts"))
+			{
+				Dictionary<string, object> productDictionary = productObject as Dictionary<string, object>;
+				if (productDictionary == null) { continue; }
+
+				InAppProduct product = new InAppProduct();
+				product.ID = GetString(productDictionary, "id", string.Empty);
+				product.TotalReward = GetInt(productDictionary, "totalReward", 0);
+				inAppProductsList.Add(product);
+			}
+
+			// More games
+			m_MoreGames = new List<MoreGame>();
+			foreach (object moreGameObject in GetList(gameInfo, "moreGames"))
+			{
+				Dictionary<string, object> gameDictionary = moreGameObject as Dictionary<string, object>;
+				if (gameDictionary == null) { continue; }
+
+				MoreGame moreGame = new MoreGame();
+				moreGame.Status = GetInt(gameDictionary, "status", 0);
+				moreGame.ObjectCode = GetString(gameDictionary, "objectCode", string.Empty);
+				moreGame.Url = GetString(gameDictionary, "url", string.Empty);
+				moreGame.GameName = GetString(gameDictionary, "gameName", string.Empty);
+				m_MoreGames.Add(moreGame);
+			}
+
+			m_BannerImagesNames = GetStringList(gameInfo, "bannerImages");
+
+			m_SpinWheelRewards = new List<int>();
+			foreach (object reward in GetList(gameInfo, "spinWheelRewards"))
+			{
+				m_SpinWheelRewards.Add(Convert.ToInt32(reward, CultureInfo.InvariantCulture));
+			}
+
+			return false;
+		}
+
+		// supportedVersions is a comma list ("1.0,1.1") or a JSON list
+		private bool IsVersionSupported(object supportedVersions)
+		{
+			List<string> versions = new List<string>();
+			List<object> versionList = supportedVersions as List<object>;
+			if (versionList != null)
+			{
+				foreach (object version in versionList)
+				{
+					versions.Add(Convert.ToString(version, CultureInfo.InvariantCulture).Trim());
+				}
+			}
+			else if (supportedVersions != null)
+			{
+				foreach (string version in Convert.ToString(supportedVersions, CultureInfo.InvariantCulture).Split(','))
+				{
+					versions.Add(version.Trim());
+				}
+			}
+			return versions.Contains(RalnoNix.APP_VERSION);
+		}
+		#endregion
+
+		#region Session
+		// Reads the saved session back into the fields (the inverse of RalnoNix.CreateSession), then runs the saved
+		// timers down by the time since the session was saved. Returns false when there is no session.
+		public bool RefineSession()
+		{
+			Dictionary<string, object> session = RalnoNix.Instance.GetSessionDictionary();
+			if (session == null)
+			{
+				return false;
+			}
+
+			// "sessionnumber", "updatenumber", "name" (Facebook id) and "udid" belong to RalnoNix
+			m_Level = GetInt(session, "level", m_Level);
+			m_XP = GetInt(session, "value", m_XP);
+			m_CashInCents = GetLong(session, "chips", m_CashInCents);
+			m_SpinWheelTimer = GetFloat(session, "SpinWheel-Timer", m_SpinWheelTimer);
+			isMusicOn = GetBool(session, "music", isMusicOn);
+			isSoundsOn = GetBool(session, "sounds", isSoundsOn);
+			isNotificationOn = GetBool(session, "notification", isNotificationOn);
+			nameOfPlayer = GetString(session, "username", nameOfPlayer);
+			dateOfJoining = GetString(session, "joinedDate", dateOfJoining);
+
+			// index,current deal timer,timer to the next deal
+			string[] dealData = GetCommaList(session, "DealOfTheDayData", 3);
+			if (dealData != null)
+			{
+				m_DealOfTheDayIndex = ParseInt(dealData[0]);
+				m_CurrentDealTimer = ParseInt(dealData[1]);
+				m_DealOfTheDayTimer = ParseInt(dealData[2]);
+			}
+
+			m_SpecialBonusTimer = GetFloat(session, "SpecialBonusTimer", m_SpecialBonusTimer);
+			m_LastSpinTimeStamp = GetInt(session, "LastSpinTS", m_LastSpinTimeStamp);
+			m_DayCountSinceCame = GetInt(session, "daycountsincecame", m_DayCountSinceCame);
+			m_SpinCount = GetInt(session, "spincount", m_SpinCount);
+			m_AvatarId = GetInt(session, "avatarID", m_AvatarId);
+			m_FacebookConnectCount = GetInt(session, "FacebookConnectCount", m_FacebookConnectCount);
+			isFacebookFirstLaunch = GetBool(session, "FacebookFirstLaunch", isFacebookFirstLaunch);
+
+			// VIP level,days left,timer,last reward time stamp,reward available
+			string[] vipData = GetCommaList(session, "vipdata", 5);
+			if (vipData != null)
+			{
+				m_VIPLevel = ParseInt(vipData[0]);
+				m_VIPDaysLeft = ParseInt(vipData[1]);
+				m_VIPTimer = ParseInt(vipData[2]);
+				m_LastVIPRewardTS = ParseInt(vipData[3]);
+				isVIPRewardAvailable = ParseBool(vipData[4]);
+			}
+
+			// days,last shown time stamp,reward available
+			string[] calendarData = GetCommaList(session, "calendarrewarddata", 3);
+			if (calendarData != null)
+			{
+				m_CalendarDays = ParseInt(calendarData[0]);
+				m_LastCalendarShownTS = ParseInt(calendarData[1]);
+				isCalendarRewardAvailable = ParseBool(calendarData[2]);
+			}
+
+			m_OneDayTimer = GetFloat(session, "onedaytimer", m_OneDayTimer);
+			m_TemporaryChips = GetInt(session, "temporarychips", m_TemporaryChips);
+			isPremiumUser = GetBool(session, "premiumUser", isPremiumUser);
+			canShowRateUsAlert = GetBool(session, "RateUsData", canShowRateUsAlert);
+
+			if (session.ContainsKey("friendsInformation"))
+			{
+				FacebookManager.Instance.SetSerializedFriendsDictionary(session["friendsInformation"]);
+			}
+
+			// The timers ran on while the game was away
+			int lastServerTimeStamp = GetInt(session, "LastServerTS", Timer.Instance.ServerTimeStamp);
+			int secondsAway = Timer.Instance.ServerTimeStamp - lastServerTimeStamp;
+			if (secondsAway > 0)
+			{
+				Timer.Instance.RunTimers(secondsAway);
+			}
+
+			return true;
+		}
+
+		// A new player's values (name and joining date come from the server before this)
+		public void Reset()
+		{
+			m_CashInCents = (long)Math.Round(startingCash * 100.0);
+			m_Level = 1;
+			m_XP = 0;
+			m_AvatarId = UnityEngine.Random.Range(3, 10);
+			m_TemporaryChips = 0;
+			m_FacebookConnectCount = 0;
+			isFacebookFirstLaunch = false;
+			isPremiumUser = false;
+			canShowRateUsAlert = true;
+
+			isMusicOn = true;
+			isSoundsOn = true;
+			isNotificationOn = true;
+
+			// Spin wheel and special bonus ready
+			m_SpinWheelTimer = 0;
+			m_SpinCount = 0;
+			m_LastSpinTimeStamp = 0;
+			m_DayCountSinceCame = 0;
+			m_SpecialBonusTimer = 0;
+
+			m_VIPLevel = 0;
+			m_VIPDaysLeft = 0;
+			m_VIPTimer = 0;
+			m_LastVIPRewardTS = 0;
+			isVIPRewardAvailable = false;
+
+			m_CalendarDays = 0;
+			m_LastCalendarShownTS = 0;
+			isCalendarRewardAvailable = false;
+			m_OneDayTimer = 86400;
+
+			// First deal running
+			m_DealOfTheDayIndex = 0;
+			m_CurrentDealTimer = m_Deals.Count > 0 ? m_Deals[0].Duration : 0;
+			m_DealOfTheDayTimer = 0;
+		}
+		#endregion
+
+		#region Rooms
+		// The current room's 16 bets in dollars
+		public double[] GetBets()
+		{
+			return m_Rooms[(int)Globals.Instance.CurrentRoom].Bets;
+		}
+
+		// Highest bet the cash covers 40 times (four cards at 10 credits), else the first
+		public int GetBetIndexBasedOnCash()
+		{
+			double[] bets = GetBets();
+			double cashInDollars = m_CashInCents / 100.0;
+			for (int i = bets.Length - 1; i >= 0; i--)
+			{
+				if (bets[i] * 40 <= cashInDollars)
+				{
+					return i;
+				}
+			}
+			return 0;
+		}
+
+		// Hits -> pay per credit for the number of marked spots
+		public Dictionary<int, int> GetPayTable(int numbersSelected)
+		{
+			Dictionary<int, int> hitsToPay;
+			if (payTable.TryGetValue(numbersSelected, out hitsToPay))
+			{
+				return new Dictionary<int, int>(hitsToPay);
+			}
+			return new Dictionary<int, int>();
+		}
+
+		public Dictionary<string, object> GetRoomLogicDictionary()
+		{
+			return m_Rooms[(int)Globals.Instance.CurrentRoom].Logic;
+		}
+		#endregion
+
+		#region Parsing
+		private static Dictionary<string, object> GetDictionary(Dictionary<string, object> dictionary, string key)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value is Dictionary<string, object>)
+			{
+				return (Dictionary<string, object>)value;
+			}
+			return new Dictionary<string, object>();
+		}
+
+		private static List<object> GetList(Dictionary<string, object> dictionary, string key)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value is List<object>)
+			{
+				return (List<object>)value;
+			}
+			return new List<object>();
+		}
+
+		private static List<string> GetStringList(Dictionary<string, object> dictionary, string key)
+		{
+			List<string> strings = new List<string>();
+			foreach (object item in GetList(dictionary, key))
+			{
+				strings.Add(Convert.ToString(item, CultureInfo.InvariantCulture));
+			}
+			return strings;
+		}
+
+		private static string GetString(Dictionary<string, object> dictionary, string key, string defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToString(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		private static int GetInt(Dictionary<string, object> dictionary, string key, int defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		private static long GetLong(Dictionary<string, object> dictionary, string key, long defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		private static float GetFloat(Dictionary<string, object> dictionary, string key, float defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToSingle(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		private static double GetDouble(Dictionary<string, object> dictionary, string key, double defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		private static bool GetBool(Dictionary<string, object> dictionary, string key, bool defaultValue)
+		{
+			object value;
+			if (dictionary.TryGetValue(key, out value) && value != null)
+			{
+				return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+			}
+			return defaultValue;
+		}
+
+		// The parts of a comma list, or null when the key is missing or has too few parts
+		private static string[] GetCommaList(Dictionary<string, object> dictionary, string key, int count)
+		{
+			string text = GetString(dictionary, key, null);
+			if (text == null)
+			{
+				return null;
+			}
+			string[] parts = text.Split(',');
+			return parts.Length >= count ? parts : null;
+		}
+
+		private static int ParseInt(string text)
+		{
+			return int.Parse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+		}
+
+		private static bool ParseBool(string text)
+		{
+			return bool.Parse(text.Trim());
+		}
+		#endregion
+	}
+}
