@@ -119,7 +119,7 @@ namespace KenoExample
 				case "help": PrintHelp(); break;
 				case "quit": return false;
 				case "tap": Tap(rest); break;
-				case "call": Call(words); break;
+				case "call": Call(line); break;
 				case "open": Engine.Invoke(() => Globals.Instance.Instantiate<Transform>(rest)); break;
 				case "escape": Engine.PressKey(KeyCode.Escape); break;
 				case "type": Engine.Invoke(() => TouchScreenKeyboard.Type(rest)); break;
@@ -153,12 +153,13 @@ namespace KenoExample
 			return objects;
 		}
 
-		static void Tap(string target)
+		// True when a button was tapped
+		public static bool Tap(string target)
 		{
 			if (target.Length == 0)
 			{
 				Console.WriteLine("tap <object name or label>");
-				return;
+				return false;
 			}
 			List<string> tappable = new List<string>();
 			foreach (GameObject go in Newest())
@@ -183,7 +184,7 @@ namespace KenoExample
 						else
 							((Toggle)selectable).isOn = !((Toggle)selectable).isOn;
 					});
-					return;
+					return true;
 				}
 				if (go.GetComponent<Number>() == null)
 				{
@@ -191,16 +192,19 @@ namespace KenoExample
 				}
 			}
 			Console.WriteLine("no button \"" + target + "\"; there are: " + string.Join(", ", tappable));
+			return false;
 		}
 
-		static void Call(string[] words)
+		// "call <Component> [<object name>] <Method> [<arg>]"; true when the method was called
+		public static bool Call(string line)
 		{
+			string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 			Type type = words.Length < 3 ? null : typeof(Globals).Assembly.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes())
 				.FirstOrDefault(t => Same(t.Name, words[1]) && typeof(Component).IsAssignableFrom(t));
 			if (type == null)
 			{
 				Console.WriteLine("call <Component> [<object name>] <Method> [<arg>]: no such component");
-				return;
+				return false;
 			}
 			// The word after the component is its method, or else the object's name
 			int index = 2;
@@ -218,7 +222,7 @@ namespace KenoExample
 			if (method == null)
 			{
 				Console.WriteLine(type.Name + " has no public method " + methodName + " taking " + given + " argument(s)");
-				return;
+				return false;
 			}
 
 			MethodInfo getComponent = typeof(GameObject).GetMethods()
@@ -228,7 +232,7 @@ namespace KenoExample
 			if (target == null)
 			{
 				Console.WriteLine("no active " + type.Name + (objectName == null ? "" : " on \"" + objectName + "\""));
-				return;
+				return false;
 			}
 
 			object[] values;
@@ -239,7 +243,7 @@ namespace KenoExample
 			catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
 			{
 				Console.WriteLine("\"" + arg + "\" is no " + method.GetParameters()[0].ParameterType.Name);
-				return;
+				return false;
 			}
 			Engine.Invoke(() =>
 			{
@@ -258,6 +262,7 @@ namespace KenoExample
 				else if (method.ReturnType != typeof(void))
 					Console.WriteLine("= " + result);
 			});
+			return true;
 		}
 
 		static object Convert(string text, Type type)
