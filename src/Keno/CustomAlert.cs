@@ -12,8 +12,6 @@ namespace Keno
 		public Button centerButton;
 		public Button rightButton;
 
-		private bool isClosing = false;
-
 		private void Awake()
 		{
 			// Only the buttons added with AddButton are shown
@@ -47,22 +45,11 @@ namespace Keno
 				alignment == Constants.Alignment.Center ? centerButton : rightButton;
 
 			button.gameObject.SetActive(true);
-			Text label = button.GetComponentInChildren<Text>();
-			if (label != null)
-			{
-				label.text = title;
-			}
+			button.GetComponentInChildren<Text>().text = title;
 
 			button.onClick.RemoveAllListeners();
 			button.onClick.AddListener(() =>
 			{
-				// The alert is destroyed at the end of the frame, so a second tap in the same frame is ignored here
-				if (isClosing)
-				{
-					return;
-				}
-				isClosing = true;
-
 				if (playTapEffect)
 				{
 					Globals.Instance.ShowTapEffect(true);

@@ -190,17 +190,17 @@ namespace Keno
 			}
 
 			Dictionary<string, object> masterValues = GetDictionary(gameInfo, "masterValues");
-			if (!IsVersionSupported(masterValues.ContainsKey("supportedVersions") ? masterValues["supportedVersions"] : null))
+			if (!Get<string>(masterValues, "supportedVersions", string.Empty).Contains(RalnoNix.APP_VERSION))
 			{
-				Globals.Instance.Instantiate<ForceUpdate>("Force-Update").Initialize(GetString(masterValues, "forceUpdateMessage", string.Empty),
-					GetString(masterValues, "storeUrl", string.Empty));
+				Globals.Instance.Instantiate<ForceUpdate>("Force-Update").Initialize(Get<string>(masterValues, "forceUpdateMessage", string.Empty),
+					Get<string>(masterValues, "storeUrl", string.Empty));
 				return true;
 			}
 
-			startingCash = GetDouble(masterValues, "startingCash", 0);
-			m_AdsReward = GetInt(masterValues, "adsReward", 0);
-			m_DelayForDealOfTheDay = GetFloat(masterValues, "delayForDealOfTheDay", 0);
-			m_SandBoxMode = GetInt(masterValues, "sandBoxMode", 0);
+			startingCash = Get<double>(masterValues, "startingCash", 0);
+			m_AdsReward = Get<int>(masterValues, "adsReward", 0);
+			m_DelayForDealOfTheDay = Get<float>(masterValues, "delayForDealOfTheDay", 0);
+			m_SandBoxMode = Get<int>(masterValues, "sandBoxMode", 0);
 
 			// Rooms, in the order of RoomTypes
 			m_Rooms = new List<Room>();
@@ -211,7 +211,7 @@ namespace Keno
 
 				List<object> bets = GetList(roomDictionary, "bets");
 				Room room = new Room();
-				room.MaxBet = GetDouble(roomDictionary, "maxBet", 0);
+				room.MaxBet = Get<double>(roomDictionary, "maxBet", 0);
 				room.Bets = new double[bets.Count];
 				for (int i = 0; i < bets.Count; i++)
 				{
@@ -253,7 +253,7 @@ namespace Keno
 
 				DealOfTheDay deal = new DealOfTheDay();
 				deal.ImagesNames = GetStringList(dealDictionary, "images");
-				deal.Duration = GetFloat(dealDictionary, "duration", 0);
+				deal.Duration = Get<float>(dealDictionary, "duration", 0);
 				m_Deals.Add(deal);
 			}
 
@@ -265,8 +265,8 @@ namespace Keno
 				if (productDictionary == null) { continue; }
 
 				InAppProduct product = new InAppProduct();
-				product.ID = GetString(productDictionary, "id", string.Empty);
-				product.TotalReward = GetInt(productDictionary, "totalReward", 0);
+				product.ID = Get<string>(productDictionary, "id", string.Empty);
+				product.TotalReward = Get<int>(productDictionary, "totalReward", 0);
 				inAppProductsList.Add(product);
 			}
 
@@ -278,10 +278,10 @@ namespace Keno
 				if (gameDictionary == null) { continue; }
 
 				MoreGame moreGame = new MoreGame();
-				moreGame.Status = GetInt(gameDictionary, "status", 0);
-				moreGame.ObjectCode = GetString(gameDictionary, "objectCode", string.Empty);
-				moreGame.Url = GetString(gameDictionary, "url", string.Empty);
-				moreGame.GameName = GetString(gameDictionary, "gameName", string.Empty);
+				moreGame.Status = Get<int>(gameDictionary, "status", 0);
+				moreGame.ObjectCode = Get<string>(gameDictionary, "objectCode", string.Empty);
+				moreGame.Url = Get<string>(gameDictionary, "url", string.Empty);
+				moreGame.GameName = Get<string>(gameDictionary, "gameName", string.Empty);
 				m_MoreGames.Add(moreGame);
 			}
 
@@ -296,27 +296,6 @@ namespace Keno
 			return false;
 		}
 
-		// supportedVersions is a comma list ("1.0,1.1") or a JSON list
-		private bool IsVersionSupported(object supportedVersions)
-		{
-			List<string> versions = new List<string>();
-			List<object> versionList = supportedVersions as List<object>;
-			if (versionList != null)
-			{
-				foreach (object version in versionList)
-				{
-					versions.Add(Convert.ToString(version, CultureInfo.InvariantCulture).Trim());
-				}
-			}
-			else if (supportedVersions != null)
-			{
-				foreach (string version in Convert.ToString(supportedVersions, CultureInfo.InvariantCulture).Split(','))
-				{
-					versions.Add(version.Trim());
-				}
-			}
-			return versions.Contains(RalnoNix.APP_VERSION);
-		}
 		#endregion
 
 		#region Session
@@ -331,15 +310,15 @@ namespace Keno
 			}
 
 			// "sessionnumber", "updatenumber", "name" (Facebook id) and "udid" belong to RalnoNix
-			m_Level = GetInt(session, "level", m_Level);
-			m_XP = GetInt(session, "value", m_XP);
-			m_CashInCents = GetLong(session, "chips", m_CashInCents);
-			m_SpinWheelTimer = GetFloat(session, "SpinWheel-Timer", m_SpinWheelTimer);
-			isMusicOn = GetBool(session, "music", isMusicOn);
-			isSoundsOn = GetBool(session, "sounds", isSoundsOn);
-			isNotificationOn = GetBool(session, "notification", isNotificationOn);
-			nameOfPlayer = GetString(session, "username", nameOfPlayer);
-			dateOfJoining = GetString(session, "joinedDate", dateOfJoining);
+			m_Level = Get<int>(session, "level", m_Level);
+			m_XP = Get<int>(session, "value", m_XP);
+			m_CashInCents = Get<long>(session, "chips", m_CashInCents);
+			m_SpinWheelTimer = Get<float>(session, "SpinWheel-Timer", m_SpinWheelTimer);
+			isMusicOn = Get<bool>(session, "music", isMusicOn);
+			isSoundsOn = Get<bool>(session, "sounds", isSoundsOn);
+			isNotificationOn = Get<bool>(session, "notification", isNotificationOn);
+			nameOfPlayer = Get<string>(session, "username", nameOfPlayer);
+			dateOfJoining = Get<string>(session, "joinedDate", dateOfJoining);
 
 			// index,current deal timer,timer to the next deal
 			string[] dealData = GetCommaList(session, "DealOfTheDayData", 3);
@@ -350,13 +329,13 @@ namespace Keno
 				m_DealOfTheDayTimer = ParseInt(dealData[2]);
 			}
 
-			m_SpecialBonusTimer = GetFloat(session, "SpecialBonusTimer", m_SpecialBonusTimer);
-			m_LastSpinTimeStamp = GetInt(session, "LastSpinTS", m_LastSpinTimeStamp);
-			m_DayCountSinceCame = GetInt(session, "daycountsincecame", m_DayCountSinceCame);
-			m_SpinCount = GetInt(session, "spincount", m_SpinCount);
-			m_AvatarId = GetInt(session, "avatarID", m_AvatarId);
-			m_FacebookConnectCount = GetInt(session, "FacebookConnectCount", m_FacebookConnectCount);
-			isFacebookFirstLaunch = GetBool(session, "FacebookFirstLaunch", isFacebookFirstLaunch);
+			m_SpecialBonusTimer = Get<float>(session, "SpecialBonusTimer", m_SpecialBonusTimer);
+			m_LastSpinTimeStamp = Get<int>(session, "LastSpinTS", m_LastSpinTimeStamp);
+			m_DayCountSinceCame = Get<int>(session, "daycountsincecame", m_DayCountSinceCame);
+			m_SpinCount = Get<int>(session, "spincount", m_SpinCount);
+			m_AvatarId = Get<int>(session, "avatarID", m_AvatarId);
+			m_FacebookConnectCount = Get<int>(session, "FacebookConnectCount", m_FacebookConnectCount);
+			isFacebookFirstLaunch = Get<bool>(session, "FacebookFirstLaunch", isFacebookFirstLaunch);
 
 			// VIP level,days left,timer,last reward time stamp,reward available
 			string[] vipData = GetCommaList(session, "vipdata", 5);
@@ -378,10 +357,10 @@ namespace Keno
 				isCalendarRewardAvailable = ParseBool(calendarData[2]);
 			}
 
-			m_OneDayTimer = GetFloat(session, "onedaytimer", m_OneDayTimer);
-			m_TemporaryChips = GetInt(session, "temporarychips", m_TemporaryChips);
-			isPremiumUser = GetBool(session, "premiumUser", isPremiumUser);
-			canShowRateUsAlert = GetBool(session, "RateUsData", canShowRateUsAlert);
+			m_OneDayTimer = Get<float>(session, "onedaytimer", m_OneDayTimer);
+			m_TemporaryChips = Get<int>(session, "temporarychips", m_TemporaryChips);
+			isPremiumUser = Get<bool>(session, "premiumUser", isPremiumUser);
+			canShowRateUsAlert = Get<bool>(session, "RateUsData", canShowRateUsAlert);
 
 			if (session.ContainsKey("friendsInformation"))
 			{
@@ -389,7 +368,7 @@ namespace Keno
 			}
 
 			// The timers ran on while the game was away
-			int lastServerTimeStamp = GetInt(session, "LastServerTS", Timer.Instance.ServerTimeStamp);
+			int lastServerTimeStamp = Get<int>(session, "LastServerTS", Timer.Instance.ServerTimeStamp);
 			int secondsAway = Timer.Instance.ServerTimeStamp - lastServerTimeStamp;
 			if (secondsAway > 0)
 			{
@@ -511,62 +490,13 @@ namespace Keno
 			return strings;
 		}
 
-		private static string GetString(Dictionary<string, object> dictionary, string key, string defaultValue)
+		// The value under key converted to T, or defaultValue when the key is missing
+		private static T Get<T>(Dictionary<string, object> dictionary, string key, T defaultValue)
 		{
 			object value;
 			if (dictionary.TryGetValue(key, out value) && value != null)
 			{
-				return Convert.ToString(value, CultureInfo.InvariantCulture);
-			}
-			return defaultValue;
-		}
-
-		private static int GetInt(Dictionary<string, object> dictionary, string key, int defaultValue)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value != null)
-			{
-				return Convert.ToInt32(value, CultureInfo.InvariantCulture);
-			}
-			return defaultValue;
-		}
-
-		private static long GetLong(Dictionary<string, object> dictionary, string key, long defaultValue)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value != null)
-			{
-				return Convert.ToInt64(value, CultureInfo.InvariantCulture);
-			}
-			return defaultValue;
-		}
-
-		private static float GetFloat(Dictionary<string, object> dictionary, string key, float defaultValue)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value != null)
-			{
-				return Convert.ToSingle(value, CultureInfo.InvariantCulture);
-			}
-			return defaultValue;
-		}
-
-		private static double GetDouble(Dictionary<string, object> dictionary, string key, double defaultValue)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value != null)
-			{
-				return Convert.ToDouble(value, CultureInfo.InvariantCulture);
-			}
-			return defaultValue;
-		}
-
-		private static bool GetBool(Dictionary<string, object> dictionary, string key, bool defaultValue)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value != null)
-			{
-				return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+				return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
 			}
 			return defaultValue;
 		}
@@ -574,7 +504,7 @@ namespace Keno
 		// The parts of a comma list, or null when the key is missing or has too few parts
 		private static string[] GetCommaList(Dictionary<string, object> dictionary, string key, int count)
 		{
-			string text = GetString(dictionary, key, null);
+			string text = Get<string>(dictionary, key, null);
 			if (text == null)
 			{
 				return null;

@@ -13,24 +13,6 @@ namespace Keno
 
 		private FacebookManager.Friend friend;
 		private bool isFriendSelected;
-		private CanvasGroup canvasGroup;
-
-		// Looked up on first use, because the row may be set up while its object is inactive.
-		private CanvasGroup RowCanvasGroup
-		{
-			get
-			{
-				if (canvasGroup == null)
-				{
-					canvasGroup = GetComponent<CanvasGroup>();
-					if (canvasGroup == null)
-					{
-						canvasGroup = gameObject.AddComponent<CanvasGroup>();
-					}
-				}
-				return canvasGroup;
-			}
-		}
 
 		public FacebookManager.Friend Friend
 		{
@@ -56,12 +38,12 @@ namespace Keno
 
 		public bool Interactable
 		{
-			get { return RowCanvasGroup.interactable; }
+			get { return GetComponent<CanvasGroup>().interactable; }
 			set
 			{
-				RowCanvasGroup.interactable = value;
+				GetComponent<CanvasGroup>().interactable = value;
 				// A row that cannot be picked is shown at half opacity.
-				RowCanvasGroup.alpha = value ? 1 : 0.5f;
+				GetComponent<CanvasGroup>().alpha = value ? 1 : 0.5f;
 			}
 		}
 

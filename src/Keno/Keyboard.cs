@@ -16,29 +16,12 @@ namespace Keno
 
 		private void Update()
 		{
-			if (touchScreenKeyboard == null)
-			{
-				return;
-			}
-
-			if (touchScreenKeyboard.status == TouchScreenKeyboard.Status.Done)
+			if (touchScreenKeyboard != null && touchScreenKeyboard.status == TouchScreenKeyboard.Status.Done)
 			{
 				// The keyboard is let go first, so the text is handed back once.
 				string text = touchScreenKeyboard.text;
-				System.Action<string> callback = onDone;
 				touchScreenKeyboard = null;
-				onDone = null;
-
-				if (callback != null)
-				{
-					callback(text);
-				}
-			}
-			else if (touchScreenKeyboard.status == TouchScreenKeyboard.Status.Canceled)
-			{
-				// A cancelled keyboard leaves the text as it was.
-				touchScreenKeyboard = null;
-				onDone = null;
+				onDone(text);
 			}
 		}
 	}

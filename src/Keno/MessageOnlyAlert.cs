@@ -8,12 +8,7 @@ namespace Keno
 	{
 		public Text messageText;
 
-		private static readonly string[] DOTS = { "", ".", "..", "..." };
-
 		private string message = string.Empty;
-		private bool isAnimating = false;
-		// Lets a running animation know it was stopped or restarted
-		private int animationID = 0;
 
 		public MessageOnlyAlert SetMessage(string message)
 		{
@@ -26,15 +21,14 @@ namespace Keno
 		// Dots after the message: "", ".", "..", "..." every 0.2 s
 		public MessageOnlyAlert StartAnimation()
 		{
-			isAnimating = true;
-			StartCoroutine(Animating(++animationID));
+			StopAllCoroutines();
+			StartCoroutine(Animating());
 			return this;
 		}
 
 		public MessageOnlyAlert StopAnimation()
 		{
-			isAnimating = false;
-			++animationID;
+			StopAllCoroutines();
 			messageText.text = message;
 			return this;
 		}
@@ -45,13 +39,11 @@ namespace Keno
 			return this;
 		}
 
-		private IEnumerator Animating(int id)
+		private IEnumerator Animating()
 		{
-			int dotIndex = 0;
-			while (isAnimating && id == animationID)
+			for (int dots = 0; ; dots = (dots + 1) % 4)
 			{
-				messageText.text = message + DOTS[dotIndex];
-				dotIndex = (dotIndex + 1) % DOTS.Length;
+				messageText.text = message + new string('.', dots);
 				yield return new WaitForSeconds(0.2f);
 			}
 		}

@@ -66,39 +66,28 @@ namespace Keno
 			return string.Format("{0:D2}:{1:D2}", seconds / 60, seconds % 60);
 		}
 
-		// Runs Data's countdowns down by the given seconds (each stops at 0) and handles the ones that reach 0.
-		// A countdown started here by another one reaching 0 starts to run on the next call.
+		// Runs Data's countdowns down by the given seconds (each stops at 0) and handles the ones that reach 0
 		public void RunTimers(float seconds)
 		{
 			Data data = Data.Instance;
 			bool isLobby = SceneManager.GetActiveScene().name == "Lobby";
 
-			bool isSpinWheelRunning = data.m_SpinWheelTimer > 0;
-			bool isSpecialBonusRunning = data.m_SpecialBonusTimer > 0;
-			bool isCurrentDealRunning = data.m_CurrentDealTimer > 0;
-			bool isNextDealWaiting = data.m_DealOfTheDayTimer > 0;
-			bool isVIPRunning = data.m_VIPTimer > 0;
-			bool isOneDayRunning = data.m_OneDayTimer > 0;
-
 			// Spin wheel
-			if (isSpinWheelRunning && CountDown(ref data.m_SpinWheelTimer, seconds) && isLobby)
+			if (data.m_SpinWheelTimer > 0 && CountDown(ref data.m_SpinWheelTimer, seconds) && isLobby)
 			{
 				MainController.Instance.CheckAndEnableSpinWheel();
 			}
 
 			// Special bonus
-			if (isSpecialBonusRunning && CountDown(ref data.m_SpecialBonusTimer, seconds) && isLobby)
+			if (data.m_SpecialBonusTimer > 0 && CountDown(ref data.m_SpecialBonusTimer, seconds) && isLobby)
 			{
 				MainController.Instance.CheckAndEnableSpecialBonus();
 			}
 
 			// Current deal ended: the next deal comes after the delay
-			if (isCurrentDealRunning && CountDown(ref data.m_CurrentDealTimer, seconds))
+			if (data.m_CurrentDealTimer > 0 && CountDown(ref data.m_CurrentDealTimer, seconds))
 			{
-				if (data.m_Deals.Count > 0)
-				{
-					data.m_DealOfTheDayIndex = (data.m_DealOfTheDayIndex + 1) % data.m_Deals.Count;
-				}
+				data.m_DealOfTheDayIndex = (data.m_DealOfTheDayIndex + 1) % data.m_Deals.Count;
 				data.m_DealOfTheDayTimer = data.m_DelayForDealOfTheDay;
 				if (isLobby)
 				{
@@ -107,13 +96,9 @@ namespace Keno
 			}
 
 			// Wait for the next deal over: the deal at m_DealOfTheDayIndex starts
-			if (isNextDealWaiting && CountDown(ref data.m_DealOfTheDayTimer, seconds))
+			if (data.m_DealOfTheDayTimer > 0 && CountDown(ref data.m_DealOfTheDayTimer, seconds))
 			{
-				if (data.m_Deals.Count > 0)
-				{
-					data.m_DealOfTheDayIndex = data.m_DealOfTheDayIndex % data.m_Deals.Count;
-					data.m_CurrentDealTimer = data.m_Deals[data.m_DealOfTheDayIndex].Duration;
-				}
+				data.m_CurrentDealTimer = data.m_Deals[data.m_DealOfTheDayIndex].Duration;
 				if (isLobby)
 				{
 					MainController.Instance.StartCoroutine(MainController.Instance.LoadDealOfTheDayImages());
@@ -121,13 +106,13 @@ namespace Keno
 			}
 
 			// VIP reward
-			if (isVIPRunning && CountDown(ref data.m_VIPTimer, seconds) && data.m_VIPDaysLeft > 0)
+			if (data.m_VIPTimer > 0 && CountDown(ref data.m_VIPTimer, seconds) && data.m_VIPDaysLeft > 0)
 			{
 				data.isVIPRewardAvailable = true;
 			}
 
 			// Calendar reward
-			if (isOneDayRunning && CountDown(ref data.m_OneDayTimer, seconds))
+			if (data.m_OneDayTimer > 0 && CountDown(ref data.m_OneDayTimer, seconds))
 			{
 				data.isCalendarRewardAvailable = true;
 			}

@@ -10,7 +10,6 @@ namespace Keno
 		private float m_Timeout;
 		private float m_ElapsedTime = 0;
 		private bool m_IsCompleted = false;
-		private bool m_IsTimedOut = false;
 
 		public WWWRequest(WWW www, float timeout)
 		{
@@ -21,14 +20,7 @@ namespace Keno
 		// Finished before the timeout
 		public bool IsCompleted
 		{
-			get
-			{
-				if (!m_IsCompleted && !m_IsTimedOut && m_WWW != null && m_WWW.isDone)
-				{
-					m_IsCompleted = true;
-				}
-				return m_IsCompleted;
-			}
+			get { return m_IsCompleted; }
 		}
 
 		// Finished before the timeout and without an error
@@ -54,32 +46,19 @@ namespace Keno
 
 		public bool MoveNext()
 		{
-			if (m_IsCompleted || m_IsTimedOut)
-			{
-				return false;
-			}
 			if (m_WWW.isDone)
 			{
 				m_IsCompleted = true;
 				return false;
 			}
-
 			m_ElapsedTime += Time.deltaTime;
-			if (m_ElapsedTime >= m_Timeout)
-			{
-				m_IsTimedOut = true;
-				return false;
-			}
-			return true;
+			return m_ElapsedTime < m_Timeout;
 		}
 
 		// Releases the WWW; called once the request's result has been read
 		public void Reset()
 		{
-			if (m_WWW != null)
-			{
-				m_WWW.Dispose();
-			}
+			m_WWW.Dispose();
 		}
 	}
 }
