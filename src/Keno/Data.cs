@@ -431,10 +431,10 @@ namespace Keno
 		public int GetBetIndexBasedOnCash()
 		{
 			double[] bets = GetBets();
-			double cashInDollars = m_CashInCents / 100.0;
 			for (int i = bets.Length - 1; i >= 0; i--)
 			{
-				if (bets[i] * 40 <= cashInDollars)
+				// In whole cents: 0.07 * 40 is a little above 2.80 in doubles
+				if (Math.Round(bets[i] * 4000) <= m_CashInCents)
 				{
 					return i;
 				}

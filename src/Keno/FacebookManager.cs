@@ -70,7 +70,15 @@ namespace Keno
 		private IEnumerator StartingConnection()
 		{
 			yield return null;
-			RalnoNix.Instance.ConnectionState = RalnoNix.ConnectionStates.GetLatestGameInfoVersion;
+			// A login kept from the last start logs in again: that reads the friends and gifts, then connects.
+			if (FB.IsLoggedIn)
+			{
+				Login();
+			}
+			else
+			{
+				RalnoNix.Instance.ConnectionState = RalnoNix.ConnectionStates.GetLatestGameInfoVersion;
+			}
 		}
 
 		#region LOGIN
@@ -97,6 +105,11 @@ namespace Keno
 				if (LoginCallback != null)
 				{
 					LoginCallback(false);
+				}
+				// A kept login that fails at start still connects, as a guest.
+				if (RalnoNix.Instance.ConnectionState == RalnoNix.ConnectionStates.NotConnected)
+				{
+					RalnoNix.Instance.ConnectionState = RalnoNix.ConnectionStates.GetLatestGameInfoVersion;
 				}
 			}
 		}

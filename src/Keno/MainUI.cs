@@ -387,8 +387,8 @@ namespace Keno
 				bannerChangeTimer -= Time.deltaTime;
 				if (bannerChangeTimer <= 0)
 				{
-					bannerChangeTimer = 5;
 					OnChangeDeal(false);
+					bannerChangeTimer = 5;
 				}
 			}
 		}

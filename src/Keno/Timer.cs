@@ -71,6 +71,8 @@ namespace Keno
 		{
 			Data data = Data.Instance;
 			bool isLobby = SceneManager.GetActiveScene().name == "Lobby";
+			// A wait that the current deal's end starts here runs from the next call on
+			bool isNextDealWaiting = data.m_DealOfTheDayTimer > 0;
 
 			// Spin wheel
 			if (data.m_SpinWheelTimer > 0 && CountDown(ref data.m_SpinWheelTimer, seconds) && isLobby)
@@ -96,7 +98,7 @@ namespace Keno
 			}
 
 			// Wait for the next deal over: the deal at m_DealOfTheDayIndex starts
-			if (data.m_DealOfTheDayTimer > 0 && CountDown(ref data.m_DealOfTheDayTimer, seconds))
+			if (isNextDealWaiting && CountDown(ref data.m_DealOfTheDayTimer, seconds))
 			{
 				data.m_CurrentDealTimer = data.m_Deals[data.m_DealOfTheDayIndex].Duration;
 				if (isLobby)
