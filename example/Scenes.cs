@@ -227,7 +227,12 @@ namespace KenoExample
 				Btn("Close", t, "Close", s.OnDealOfTheDayCloseButtonClicked);
 			});
 			Popup<PurchaseSuccessAlert>("PurchaceSuccessAlert", (s, t) => Btn("Ok", t, "Ok", s.OnOkButtonClicked));
-			Popup<SpinWheel>("Spin-Wheel", (s, t) => Btn("Spin", t, "Spin", s.OnSpinButtonClicked));
+			Popup<SpinWheel>("Spin-Wheel", (s, t) =>
+			{
+				Btn("Spin", t, "Spin", s.OnSpinButtonClicked);
+				// Closing the wheel offers a spin sale
+				Btn("Close", t, "Close", () => MainController.Instance.CheckAndShowSpinSale());
+			});
 			Popup<DailyBonus>("Daily-Bonus", (s, t) =>
 			{
 				s.facebookShare = Btn("Share", t, "Share", s.OnFBShareButtonClicked).gameObject;

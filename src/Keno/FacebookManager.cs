@@ -89,7 +89,7 @@ namespace Keno
 
 		private void OnLoginComplete(ILoginResult result)
 		{
-			if (result != null && string.IsNullOrEmpty(result.Error) && !result.Cancelled && FB.IsLoggedIn)
+			if (string.IsNullOrEmpty(result.Error) && !result.Cancelled && FB.IsLoggedIn)
 			{
 				// A new login starts from a clean list; the rows in friendsObjectPool are reused.
 				isGiftingReady = false;
@@ -101,7 +101,6 @@ namespace Keno
 			}
 			else
 			{
-				Debug.Log("Facebook login failed: " + (result == null ? "no result" : result.Cancelled ? "cancelled" : result.Error));
 				if (LoginCallback != null)
 				{
 					LoginCallback(false);
@@ -151,20 +150,10 @@ namespace Keno
 		{
 			foreach (object item in GetDataList(result))
 			{
-				Dictionary<string, object> request = item as Dictionary<string, object>;
-				if (request == null || !request.ContainsKey("id") || !request.ContainsKey("from") || !request.ContainsKey("data"))
-				{
-					continue;
-				}
-
-				Dictionary<string, object> from = request["from"] as Dictionary<string, object>;
-				if (from == null || !from.ContainsKey("id"))
-				{
-					continue;
-				}
+				Dictionary<string, object> request = (Dictionary<string, object>)item;
+				string senderID = Convert.ToString(((Dictionary<string, object>)request["from"])["id"]);
 
 				// Requests from people who are not in the friends list are skipped.
-				string senderID = Convert.ToString(from["id"]);
 				Friend friend;
 				if (!friendsDictionary.TryGetValue(senderID, out friend))
 				{
@@ -174,20 +163,8 @@ namespace Keno
 				Gift gift = new Gift();
 				gift.ID = Convert.ToString(request["id"]);
 				gift.Type = Convert.ToString(request["data"]);
-
-				if (gift.Type.Equals("Send"))
-				{
-					friend.IsSending = true;
-				}
-				else if (gift.Type.Equals("Ask"))
-				{
-					friend.IsAsking = true;
-				}
-				else
-				{
-					continue;
-				}
-
+				friend.IsSending |= gift.Type.Equals("Send");
+				friend.IsAsking |= gift.Type.Equals("Ask");
 				friend.Gifts.Add(gift);
 				friendsDictionary[senderID] = friend;
 			}
@@ -217,11 +194,7 @@ namespace Keno
 		{
 			foreach (object item in GetDataList(result))
 			{
-				Dictionary<string, object> person = item as Dictionary<string, object>;
-				if (person == null || !person.ContainsKey("id"))
-				{
-					continue;
-				}
+				Dictionary<string, object> person = (Dictionary<string, object>)item;
 
 				// A friend who plays is never listed again as invitable.
 				string id = Convert.ToString(person["id"]);
@@ -232,7 +205,7 @@ namespace Keno
 
 				Friend friend = new Friend();
 				friend.ID = id;
-				friend.Name = person.ContainsKey("name") ? Convert.ToString(person["name"]) : string.Empty;
+				friend.Name = Convert.ToString(person["name"]);
 				friend.Gifts = new List<Gift>();
 				friend.CanSend = true;
 				friend.CanAsk = true;
@@ -309,13 +282,7 @@ namespace Keno
 
 		public void DeleteRequest(string requestID)
 		{
-			FB.API("/" + requestID, HttpMethod.DELETE, (IGraphResult result) =>
-			{
-				if (result == null || !string.IsNullOrEmpty(result.Error))
-				{
-					Debug.Log("Facebook request " + requestID + " not deleted: " + (result == null ? "no result" : result.Error));
-				}
-			});
+			FB.API("/" + requestID, HttpMethod.DELETE, null);
 		}
 
 		public void SendAppRequests(List<string> friendIDs, OGActionType actionType)
@@ -327,9 +294,8 @@ namespace Keno
 
 			FB.AppRequest(message, actionType, null, ids, isAsking ? "Ask" : "Send", title, (IAppRequestResult result) =>
 			{
-				if (result == null || !string.IsNullOrEmpty(result.Error) || result.Cancelled)
+				if (!string.IsNullOrEmpty(result.Error) || result.Cancelled)
 				{
-					Debug.Log("Facebook app request not sent: " + (result == null ? "no result" : result.Cancelled ? "cancelled" : result.Error));
 					return;
 				}
 
@@ -357,13 +323,7 @@ namespace Keno
 		#region SHARE
 		public void ShareOnFacebook(string title, string description)
 		{
-			FB.ShareLink(new Uri(STORE_URL), title, description, null, (IShareResult result) =>
-			{
-				if (result == null || !string.IsNullOrEmpty(result.Error))
-				{
-					Debug.Log("Facebook share failed: " + (result == null ? "no result" : result.Error));
-				}
-			});
+			FB.ShareLink(new Uri(STORE_URL), title, description, null, null);
 		}
 		#endregion
 
