@@ -11,21 +11,22 @@ namespace Keno
 		public Image pictureImage;
 		public GameObject tick;
 
-		private FacebookManager.Friend friend;
+		private string friendID;
 		private bool isFriendSelected;
 
 		public FacebookManager.Friend Friend
 		{
-			get { return friend; }
+			// The friend as the manager knows it now, so a send or ask made from this screen shows at once
+			get { return FacebookManager.Instance.friendsDictionary[friendID]; }
 			set
 			{
-				friend = value;
-				nameText.text = friend.Name;
+				friendID = value.ID;
+				nameText.text = value.Name;
 
-				if (friend.Picture != null)
+				if (value.Picture != null)
 				{
 					// The sprite spans the whole picture, with its pivot at the bottom-left corner.
-					pictureImage.sprite = Sprite.Create(friend.Picture, new Rect(0, 0, friend.Picture.width, friend.Picture.height), Vector2.zero);
+					pictureImage.sprite = Sprite.Create(value.Picture, new Rect(0, 0, value.Picture.width, value.Picture.height), Vector2.zero);
 				}
 			}
 		}
