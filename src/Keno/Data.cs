@@ -183,11 +183,6 @@ namespace Keno
 		public bool RefineGameInfo()
 		{
 			Dictionary<string, object> gameInfo = RalnoNix.Instance.GetGameInfoDictionary();
-			if (gameInfo == null)
-			{
-				Debug.LogWarning("No game info to refine.");
-				return false;
-			}
 
 			Dictionary<string, object> masterValues = GetDictionary(gameInfo, "masterValues");
 			if (!Get<string>(masterValues, "supportedVersions", string.Empty).Contains(RalnoNix.APP_VERSION))
@@ -206,8 +201,7 @@ namespace Keno
 			m_Rooms = new List<Room>();
 			foreach (object roomObject in GetList(gameInfo, "rooms"))
 			{
-				Dictionary<string, object> roomDictionary = roomObject as Dictionary<string, object>;
-				if (roomDictionary == null) { continue; }
+				Dictionary<string, object> roomDictionary = (Dictionary<string, object>)roomObject;
 
 				List<object> bets = GetList(roomDictionary, "bets");
 				Room room = new Room();
@@ -225,8 +219,7 @@ namespace Keno
 			payTable = new Dictionary<int, Dictionary<int, int>>();
 			foreach (KeyValuePair<string, object> spots in GetDictionary(gameInfo, "payTable"))
 			{
-				Dictionary<string, object> pays = spots.Value as Dictionary<string, object>;
-				if (pays == null) { continue; }
+				Dictionary<string, object> pays = (Dictionary<string, object>)spots.Value;
 
 				Dictionary<int, int> hitsToPay = new Dictionary<int, int>();
 				foreach (KeyValuePair<string, object> pay in pays)
@@ -248,8 +241,7 @@ namespace Keno
 			m_Deals = new List<DealOfTheDay>();
 			foreach (object dealObject in GetList(gameInfo, "deals"))
 			{
-				Dictionary<string, object> dealDictionary = dealObject as Dictionary<string, object>;
-				if (dealDictionary == null) { continue; }
+				Dictionary<string, object> dealDictionary = (Dictionary<string, object>)dealObject;
 
 				DealOfTheDay deal = new DealOfTheDay();
 				deal.ImagesNames = GetStringList(dealDictionary, "images");
@@ -261,8 +253,7 @@ namespace Keno
 			inAppProductsList = new List<InAppProduct>();
 			foreach (object productObject in GetList(gameInfo, "inAppProducts"))
 			{
-				Dictionary<string, object> productDictionary = productObject as Dictionary<string, object>;
-				if (productDictionary == null) { continue; }
+				Dictionary<string, object> productDictionary = (Dictionary<string, object>)productObject;
 
 				InAppProduct product = new InAppProduct();
 				product.ID = Get<string>(productDictionary, "id", string.Empty);
@@ -274,8 +265,7 @@ namespace Keno
 			m_MoreGames = new List<MoreGame>();
 			foreach (object moreGameObject in GetList(gameInfo, "moreGames"))
 			{
-				Dictionary<string, object> gameDictionary = moreGameObject as Dictionary<string, object>;
-				if (gameDictionary == null) { continue; }
+				Dictionary<string, object> gameDictionary = (Dictionary<string, object>)moreGameObject;
 
 				MoreGame moreGame = new MoreGame();
 				moreGame.Status = Get<int>(gameDictionary, "status", 0);
