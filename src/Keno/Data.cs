@@ -184,7 +184,7 @@ namespace Keno
 		{
 			Dictionary<string, object> gameInfo = RalnoNix.Instance.GetGameInfoDictionary();
 
-			Dictionary<string, object> masterValues = GetDictionary(gameInfo, "masterValues");
+			Dictionary<string, object> masterValues = (Dictionary<string, object>)gameInfo["masterValues"];
 			if (!Get<string>(masterValues, "supportedVersions", string.Empty).Contains(RalnoNix.APP_VERSION))
 			{
 				Globals.Instance.Instantiate<ForceUpdate>("Force-Update").Initialize(Get<string>(masterValues, "forceUpdateMessage", string.Empty),
@@ -199,11 +199,11 @@ namespace Keno
 
 			// Rooms, in the order of RoomTypes
 			m_Rooms = new List<Room>();
-			foreach (object roomObject in GetList(gameInfo, "rooms"))
+			foreach (object roomObject in (List<object>)gameInfo["rooms"])
 			{
 				Dictionary<string, object> roomDictionary = (Dictionary<string, object>)roomObject;
 
-				List<object> bets = GetList(roomDictionary, "bets");
+				List<object> bets = (List<object>)roomDictionary["bets"];
 				Room room = new Room();
 				room.MaxBet = Get<double>(roomDictionary, "maxBet", 0);
 				room.Bets = new double[bets.Count];
@@ -211,13 +211,13 @@ namespace Keno
 				{
 					room.Bets[i] = Convert.ToDouble(bets[i], CultureInfo.InvariantCulture);
 				}
-				room.Logic = GetDictionary(roomDictionary, "logic");
+				room.Logic = (Dictionary<string, object>)roomDictionary["logic"];
 				m_Rooms.Add(room);
 			}
 
 			// Pay table
 			payTable = new Dictionary<int, Dictionary<int, int>>();
-			foreach (KeyValuePair<string, object> spots in GetDictionary(gameInfo, "payTable"))
+			foreach (KeyValuePair<string, object> spots in (Dictionary<string, object>)gameInfo["payTable"])
 			{
 				Dictionary<string, object> pays = (Dictionary<string, object>)spots.Value;
 
@@ -231,7 +231,7 @@ namespace Keno
 
 			// Bonus rounds, indexed by cards played - 1
 			m_NoOfBonusRounds = new int[4];
-			List<object> bonusRounds = GetList(gameInfo, "bonusRounds");
+			List<object> bonusRounds = (List<object>)gameInfo["bonusRounds"];
 			for (int i = 0; i < bonusRounds.Count && i < m_NoOfBonusRounds.Length; i++)
 			{
 				m_NoOfBonusRounds[i] = Convert.ToInt32(bonusRounds[i], CultureInfo.InvariantCulture);
@@ -239,7 +239,7 @@ namespace Keno
 
 			// Deals of the day
 			m_Deals = new List<DealOfTheDay>();
-			foreach (object dealObject in GetList(gameInfo, "deals"))
+			foreach (object dealObject in (List<object>)gameInfo["deals"])
 			{
 				Dictionary<string, object> dealDictionary = (Dictionary<string, object>)dealObject;
 
@@ -251,7 +251,7 @@ namespace Keno
 
 			// In-app products: the store packs, then one per deal, then the spin sales
 			inAppProductsList = new List<InAppProduct>();
-			foreach (object productObject in GetList(gameInfo, "inAppProducts"))
+			foreach (object productObject in (List<object>)gameInfo["inAppProducts"])
 			{
 				Dictionary<string, object> productDictionary = (Dictionary<string, object>)productObject;
 
@@ -263,7 +263,7 @@ namespace Keno
 
 			// More games
 			m_MoreGames = new List<MoreGame>();
-			foreach (object moreGameObject in GetList(gameInfo, "moreGames"))
+			foreach (object moreGameObject in (List<object>)gameInfo["moreGames"])
 			{
 				Dictionary<string, object> gameDictionary = (Dictionary<string, object>)moreGameObject;
 
@@ -278,7 +278,7 @@ namespace Keno
 			m_BannerImagesNames = GetStringList(gameInfo, "bannerImages");
 
 			m_SpinWheelRewards = new List<int>();
-			foreach (object reward in GetList(gameInfo, "spinWheelRewards"))
+			foreach (object reward in (List<object>)gameInfo["spinWheelRewards"])
 			{
 				m_SpinWheelRewards.Add(Convert.ToInt32(reward, CultureInfo.InvariantCulture));
 			}
@@ -450,30 +450,10 @@ namespace Keno
 		#endregion
 
 		#region Parsing
-		private static Dictionary<string, object> GetDictionary(Dictionary<string, object> dictionary, string key)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value is Dictionary<string, object>)
-			{
-				return (Dictionary<string, object>)value;
-			}
-			return new Dictionary<string, object>();
-		}
-
-		private static List<object> GetList(Dictionary<string, object> dictionary, string key)
-		{
-			object value;
-			if (dictionary.TryGetValue(key, out value) && value is List<object>)
-			{
-				return (List<object>)value;
-			}
-			return new List<object>();
-		}
-
 		private static List<string> GetStringList(Dictionary<string, object> dictionary, string key)
 		{
 			List<string> strings = new List<string>();
-			foreach (object item in GetList(dictionary, key))
+			foreach (object item in (List<object>)dictionary[key])
 			{
 				strings.Add(Convert.ToString(item, CultureInfo.InvariantCulture));
 			}
