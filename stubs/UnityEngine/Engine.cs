@@ -13,7 +13,6 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
 		internal static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
 		internal static readonly Dictionary<string, Func<GameObject>> s_Prefabs = new Dictionary<string, Func<GameObject>>();
-		internal static readonly Dictionary<string, Object> s_Resources = new Dictionary<string, Object>();
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static readonly List<KeyValuePair<Object, double>> s_Doomed = new List<KeyValuePair<Object, double>>();
 		static readonly List<KeyValuePair<int, AsyncOperation>> s_PendingLoads = new List<KeyValuePair<int, AsyncOperation>>();
@@ -51,7 +50,6 @@ namespace UnityEngine
 			Resources.s_Cache.Remove("prefab:" + name);
 		}
 
-		public static void RegisterResource(string path, Object asset) { s_Resources[path] = asset; }
 
 		public static void LoadFirstScene()
 		{

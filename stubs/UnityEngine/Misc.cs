@@ -68,8 +68,6 @@ namespace UnityEngine
 		public static Color white { get { return new Color(1, 1, 1, 1); } }
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
 		public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f, 1); } }
-		public static Color red { get { return new Color(1, 0, 0, 1); } }
-		public static Color green { get { return new Color(0, 1, 0, 1); } }
 		public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
@@ -90,7 +88,6 @@ namespace UnityEngine
 		public static int Max(int a, int b) { return a > b ? a : b; }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static int FloorToInt(float f) { return (int)System.Math.Floor(f); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 	}
 
@@ -116,7 +113,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Write(message, LogType.Log, ""); }
-		public static void LogWarning(object message) { Write(message, LogType.Warning, "[warning] "); }
 		public static void LogError(object message) { Write(message, LogType.Error, "[error] "); }
 		public static void LogException(System.Exception exception) { Engine.LogException(exception); }
 
@@ -219,8 +215,6 @@ namespace UnityEngine
 		class Store
 		{
 			public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
-			public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
 		}
 
 		// The keys live in persistentDataPath/PlayerPrefs.json, reloaded whenever that folder changes.
@@ -238,28 +232,8 @@ namespace UnityEngine
 			}
 		}
 
-		static void Set<T>(Dictionary<string, T> target, string key, T value)
-		{
-			Remove(key);
-			target[key] = value;
-			Save();
-		}
-
-		static bool Remove(string key) { return Current.ints.Remove(key) | s_Store.floats.Remove(key) | s_Store.strings.Remove(key); }
-
-		public static void SetInt(string key, int value) { Set(Current.ints, key, value); }
-		public static void SetFloat(string key, float value) { Set(Current.floats, key, value); }
-		public static void SetString(string key, string value) { Set(Current.strings, key, value ?? ""); }
+		public static void SetInt(string key, int value) { Current.ints[key] = value; Save(); }
 		public static int GetInt(string key, int defaultValue = 0) { return Current.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0) { return Current.floats.TryGetValue(key, out float v) ? v : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return Current.strings.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static bool HasKey(string key) { return Current.ints.ContainsKey(key) || s_Store.floats.ContainsKey(key) || s_Store.strings.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			if (Remove(key))
-				Save();
-		}
 
 		public static void DeleteAll()
 		{
@@ -319,11 +293,6 @@ namespace UnityEngine
 	public sealed class AudioClip : Object
 	{
 		public float length { get; private set; }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
-		}
 	}
 
 	public static class Resources
@@ -332,8 +301,6 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object
 		{
-			if (Engine.s_Resources.TryGetValue(path, out Object asset))
-				return asset as T;
 			if (Engine.s_Prefabs.TryGetValue(path, out System.Func<GameObject> build))
 			{
 				var handle = (GameObject)Cached("prefab:" + path, () => new GameObject(path, true) { m_Prefab = build });
