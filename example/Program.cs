@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -91,7 +92,7 @@ namespace KenoExample
 			Console.WriteLine(string.Join(Environment.NewLine,
 				"Commands:",
 				"  tap <object name or label>        taps the newest active, interactable button (or toggle) so named",
-				"  call <Component> [<object>] <Method> [<int|bool|string arg>]   e.g. call GameUI OnStartButtonClicked,",
+				"  call <Component> [<object>] <Method> [<args>]   e.g. call GameUI OnStartButtonClicked,",
 				"                                    call Number 7 OnNumberButtonClicked, call RateUs OnStarButtonClicked 5",
 				"  open <prefab>                     opens a prefab, e.g. open Help, open Send-Invitation",
 				"  wait <seconds>                    lets the game run",
@@ -195,7 +196,7 @@ namespace KenoExample
 			return false;
 		}
 
-		// "call <Component> [<object name>] <Method> [<arg>]"; true when the method was called
+		// "call <Component> [<object name>] <Method> [<args>]"; true when the method was called
 		public static bool Call(string line)
 		{
 			string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -203,7 +204,7 @@ namespace KenoExample
 				.FirstOrDefault(t => Same(t.Name, words[1]) && typeof(Component).IsAssignableFrom(t));
 			if (type == null)
 			{
-				Console.WriteLine("call <Component> [<object name>] <Method> [<arg>]: no such component");
+				Console.WriteLine("call <Component> [<object name>] <Method> [<args>]: no such component");
 				return false;
 			}
 			// The word after the component is its method, or else the object's name
@@ -215,13 +216,13 @@ namespace KenoExample
 				index = 3;
 			}
 			string methodName = words[index];
-			string arg = words.Length > index + 1 ? string.Join(" ", words.Skip(index + 1)) : null;
-			int given = arg == null ? 0 : 1;
+			string[] args = words.Skip(index + 1).ToArray();
+			// One word for each argument, the rest of the line for the last; a callback parameter prints its answer
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == methodName &&
-				m.GetParameters().Length >= given && m.GetParameters().Count(p => !p.HasDefaultValue) <= given);
+				(args.Length == 0 || Words(m).Length > 0) && Words(m).Count(p => !p.HasDefaultValue) <= args.Length);
 			if (method == null)
 			{
-				Console.WriteLine(type.Name + " has no public method " + methodName + " taking " + given + " argument(s)");
+				Console.WriteLine(type.Name + " has no public method " + methodName + " taking " + args.Length + " argument(s)");
 				return false;
 			}
 
@@ -235,15 +236,22 @@ namespace KenoExample
 				return false;
 			}
 
-			object[] values;
-			try
+			List<ParameterInfo> texts = Words(method).ToList();
+			int given = Math.Min(args.Length, texts.Count);
+			object[] values = new object[method.GetParameters().Length];
+			foreach (ParameterInfo p in method.GetParameters())
 			{
-				values = method.GetParameters().Select((p, i) => i < given ? Convert(arg, p.ParameterType) : p.DefaultValue).ToArray();
-			}
-			catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
-			{
-				Console.WriteLine("\"" + arg + "\" is no " + method.GetParameters()[0].ParameterType.Name);
-				return false;
+				int i = texts.IndexOf(p);
+				string arg = i < 0 || i >= given ? null : i < given - 1 ? args[i] : string.Join(" ", args.Skip(i));
+				try
+				{
+					values[p.Position] = i < 0 ? Printer(p.ParameterType) : arg == null ? p.DefaultValue : Convert(arg, p.ParameterType);
+				}
+				catch (Exception e) when (e is FormatException || e is InvalidCastException || e is ArgumentException || e is OverflowException)
+				{
+					Console.WriteLine("\"" + arg + "\" is no " + p.ParameterType.Name);
+					return false;
+				}
 			}
 			Engine.Invoke(() =>
 			{
@@ -263,6 +271,22 @@ namespace KenoExample
 					Console.WriteLine("= " + result);
 			});
 			return true;
+		}
+
+		static ParameterInfo[] Words(MethodInfo method)
+		{
+			return method.GetParameters().Where(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)).ToArray();
+		}
+
+		// A callback that prints what it is given, e.g. "= True"
+		static Delegate Printer(Type type)
+		{
+			ParameterExpression[] parameters = type.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+			Expression text = Expression.Call(typeof(string).GetMethod("Join", new[] { typeof(string), typeof(object[]) }), Expression.Constant(" "),
+				Expression.NewArrayInit(typeof(object), parameters.Select(p => Expression.Convert(p, typeof(object)))));
+			Expression print = Expression.Call(typeof(Console).GetMethod("WriteLine", new[] { typeof(string) }),
+				Expression.Call(typeof(string).GetMethod("Concat", new[] { typeof(string), typeof(string) }), Expression.Constant("= "), text));
+			return Expression.Lambda(type, print, parameters).Compile();
 		}
 
 		static object Convert(string text, Type type)

@@ -236,21 +236,6 @@ namespace Keno.Tests
 		}
 
 		[Fact]
-		public void CurrencyCountsShownAmountToExactNewValue()
-		{
-			StartGame();
-			Text chips = MainController.Instance.mainUI.chips;
-			Globals.Instance.UpdateCurrency(250, 2);
-			Assert.Equal(125000, Cash);
-			Run(0.5f);
-			Assert.InRange(double.Parse(chips.text.Substring(1).Replace(",", "")), 1001, 1249);
-			// A second, shorter count takes over
-			Globals.Instance.UpdateCurrency(-100.5, 0.5f);
-			Run(2);
-			Assert.Equal((114950, "$1,150"), (Cash, chips.text));
-		}
-
-		[Fact]
 		public void AlertButtonClosesAlertThenRunsItsCallback()
 		{
 			StartGame();

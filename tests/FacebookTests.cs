@@ -22,7 +22,6 @@ namespace Keno.Tests
 			Assert.Null(Find<Login>());
 			Assert.True(Shown("Calender"));
 			Assert.False(Data.Instance.isFirstLaunch);
-			Assert.False(FB.IsLoggedIn);
 		}
 
 		[Fact]
@@ -61,6 +60,15 @@ namespace Keno.Tests
 			Tap("Facebook Connect");
 			RunUntil(() => Cash == 600000 && MessageAlertText() == null, 30);
 			Assert.Null(Alert("Congratulations!"));
+
+			// The next start keeps the login on the device; once the user is deleted, the start after asks again
+			RestartGame();
+			Assert.Equal(600000, Cash);
+			Assert.Null(Find<Login>());
+			Call("RalnoNix DeleteUser");
+			RunUntil(() => !Directory.Exists(Path.Combine(dataDir, "device-2", ".Data")));
+			RestartGame();
+			Assert.NotNull(Find<Login>());
 		}
 
 		[Fact]
@@ -99,6 +107,7 @@ namespace Keno.Tests
 			Tap("Collect");
 			Run(1);
 			Assert.Equal(cash + 25000, Cash);
+			Assert.Equal("2", MainController.Instance.mainUI.giftsCountText.text);
 			Tap("Send");
 			Assert.Equal(new[] { "2001" }, FB.SentRequests.Single().To);
 			Assert.Equal(OGActionType.SEND, FB.SentRequests[0].ActionType);

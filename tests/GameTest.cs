@@ -26,19 +26,7 @@ namespace Keno.Tests
 		protected GameTest(string gameInfoJson = null)
 		{
 			Scenes.Register();
-			Engine.Reset();
-			foreach (Type type in typeof(Data).Assembly.GetTypes().Concat(typeof(FB).Assembly.GetTypes()))
-			{
-				// Singletons and static callbacks of the last game
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-				{
-					if (!field.IsInitOnly && !field.IsLiteral && !type.IsGenericTypeDefinition &&
-						(field.FieldType == type || typeof(Delegate).IsAssignableFrom(field.FieldType)))
-					{
-						field.SetValue(null, null);
-					}
-				}
-			}
+			ResetProcess();
 			Prime31.EtceteraAndroid.ScheduledNotifications.Clear();
 			FB.SentRequests.Clear();
 			FB.Shares.Clear();
@@ -50,6 +38,23 @@ namespace Keno.Tests
 			Environment.SetEnvironmentVariable("KENO_FB_GRAPH", null);
 			Environment.SetEnvironmentVariable("KENO_DENY_PERMISSION", null);
 			Application.logMessageReceived += OnLog;
+		}
+
+		// A new process: no singletons, static callbacks or Facebook login of the last game
+		static void ResetProcess()
+		{
+			Engine.Reset();
+			foreach (Type type in typeof(Data).Assembly.GetTypes().Concat(typeof(FB).Assembly.GetTypes()))
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				{
+					if (!field.IsInitOnly && !field.IsLiteral && !type.IsGenericTypeDefinition &&
+						(field.FieldType == type || typeof(Delegate).IsAssignableFrom(field.FieldType)))
+					{
+						field.SetValue(null, null);
+					}
+				}
+			}
 		}
 
 		void OnLog(string condition, string stackTrace, LogType type)
@@ -85,9 +90,8 @@ namespace Keno.Tests
 		protected void RestartGame()
 		{
 			Engine.Quit();
-			Engine.Reset();
-			typeof(Data).GetField("mInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			RalnoNix.OnConnected = null;
+			ResetProcess();
+			Application.logMessageReceived += OnLog;
 			StartGame(false);
 		}
 

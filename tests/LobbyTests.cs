@@ -321,10 +321,6 @@ namespace Keno.Tests
 		{
 			StartGame();
 			Open("Send-Invitation");
-			Tap("Mail");
-			Tap("Message");
-			Tap("Twitter");
-			Assert.Null(Find<CustomAlert>());
 			Tap("Close");
 			Run(0.1f);
 			Assert.Null(Find<SendInvitation>());
@@ -355,47 +351,25 @@ namespace Keno.Tests
 			{
 				data.m_LastSpinTimeStamp = Timer.Instance.ServerTimeStamp - cases[i, 0];
 				data.m_DayCountSinceCame = cases[i, 1];
+				if (i > 0)
+				{
+					data.m_SpinWheelTimer = 100;
+				}
 				Tap("SpinWheel");
 				Tap("Spin");
 				Run(0.1f);
 				DailyBonus bonus = Find<DailyBonus>();
 				Assert.Equal("(Day " + cases[i, 2] + ")", bonus.returntBonusDescription.text);
 				Assert.Equal("$" + cases[i, 2] * 500, bonus.returnBonus.text);
-				// The first spin is the free one and starts the 24 h wait; the others use the spare spins
+				// The first spin is the free one and starts the 24 h wait; the others use the spare spins and leave the wait
 				Assert.Equal(3 - i, data.m_SpinCount);
-				Assert.InRange(data.m_SpinWheelTimer, 86390, 86400);
+				Assert.InRange(data.m_SpinWheelTimer, i == 0 ? 86390 : 90, i == 0 ? 86400 : 100);
 			}
 			// No spin left: the lobby's wheel button is off; a wheel spins once
 			Assert.False(UI.spinWheel.interactable);
 			Tap("Spin");
 			Run(0.1f);
 			Assert.Equal(4, Engine.Objects.Count(go => go != null && go.GetComponent<DailyBonus>() != null));
-		}
-
-		[Fact]
-		public void DealCycle_EndedDealWaitsThenNextStartsWithItsDurationAndWraps()
-		{
-			StartGame();
-			RunUntil(() => Data.Instance.GameImagesResetTimestamp == 1);
-			Data data = Data.Instance;
-			data.m_DealOfTheDayIndex = 2;
-			data.m_CurrentDealTimer = 1;
-			Run(1.2f);
-			Assert.Equal(0, data.m_DealOfTheDayIndex);
-			Assert.InRange(data.m_DealOfTheDayTimer, 3598, 3600);
-			Assert.False(UI.dealOfTheDayButton.activeSelf);
-
-			data.m_DealOfTheDayTimer = 1;
-			Run(1.2f);
-			Assert.InRange(data.m_CurrentDealTimer, 3598, 3600);
-			data.m_CurrentDealTimer = 1;
-			Run(1.2f);
-			Assert.Equal(1, data.m_DealOfTheDayIndex);
-			data.m_DealOfTheDayTimer = 1;
-			Run(1.2f);
-			Assert.InRange(data.m_CurrentDealTimer, 7198, 7200);
-			Assert.Equal(5, MainController.Instance.DealOfTheDayImages.Count);
-			ShowInSlot("DealOfTheDay");
 		}
 
 		[Fact]

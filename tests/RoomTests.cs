@@ -38,6 +38,16 @@ namespace Keno.Tests
 			return FB.AppEvents.Count(e => e == eventName);
 		}
 
+		// Classic, with made-certain draws for that many spots, marked on card A
+		void MarkInClassic(int spots, int bonusRounds, params long[] logic)
+		{
+			StartGame();
+			EnterRoom("Classic");
+			Logic(spots, logic);
+			Data.Instance.m_NoOfBonusRounds[0] = bonusRounds;
+			TapSpots(1, spots);
+		}
+
 		void Draw(string button = "Start")
 		{
 			Tap(button);
@@ -102,6 +112,9 @@ namespace Keno.Tests
 			Run(0.5f);
 			Assert.Equal("10¢", UI.betSelectionButtonText.text);
 			Assert.Equal("CREDIT 10,000", UI.creditText.text);
+			// Whole cents over the bet in cents: $999.30 at 10¢ is 9,993 credits
+			GameController.Instance.ShowCurrency(999.3);
+			Assert.Equal("CREDIT 9,993", UI.creditText.text);
 			Tap("Credit");
 			Assert.Equal("CASH $1,000", UI.creditText.text);
 
@@ -136,12 +149,8 @@ namespace Keno.Tests
 		[Fact]
 		public void J7_LastBallHitOffersBonusRoundsThenRateUsOnce()
 		{
-			StartGame();
-			EnterRoom("Classic");
-			// Made certain: the 10 spots fill the last ten balls, so every draw hits all 10 and the last ball hits
-			Logic(10, 0, 0, 10, 10, 0, 0);
-			Data.Instance.m_NoOfBonusRounds[0] = 2;
-			TapSpots(1, 10);
+			// The 10 spots fill the last ten balls, so every draw hits all 10 and the last ball hits
+			MarkInClassic(10, 2, 0, 0, 10, 10, 0, 0);
 			Draw();
 			Assert.True(UI.balls[19].IsWinningBall);
 			Assert.Equal("2 BONUS ROUNDS", Find<BonusGame>().roundsText.text);
@@ -202,12 +211,8 @@ namespace Keno.Tests
 		[Fact]
 		public void PayoutIsPayTableTimesCardBetAndBonusNeedsLastBallHitAndRounds()
 		{
-			StartGame();
-			EnterRoom("Classic");
 			// 5 spots, exactly 4 hits, all in the first ten balls: the last ball misses
-			Logic(5, 4, 0, 6, 0, 0, 10);
-			Data.Instance.m_NoOfBonusRounds[0] = 3;
-			TapSpots(1, 5);
+			MarkInClassic(5, 3, 4, 0, 6, 0, 0, 10);
 			Tap("+");
 			Tap("+");
 			Draw();

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using KenoServer;
 using Xunit;
 
 namespace Keno.Tests
@@ -21,6 +23,17 @@ namespace Keno.Tests
 			RestartGame();
 			Assert.Equal(123400, Cash);
 			Assert.Equal("$1,234", MainController.Instance.mainUI.chips.text);
+
+			// A raised game info version reaches the returning player
+			using (GameServer updated = new GameServer(server.GameInfoJson.Replace("\"version\": 1", "\"version\": 2").Replace("\"adsReward\": 100", "\"adsReward\": 250")))
+			{
+				updated.Users["test-device"] = server.Users["test-device"];
+				updated.Start(0);
+				Environment.SetEnvironmentVariable("KENO_SERVER", "127.0.0.1:" + updated.Port);
+				RestartGame();
+				Assert.Equal(250, Data.Instance.m_AdsReward);
+				Assert.Equal(123400, Cash);
+			}
 		}
 	}
 }

@@ -254,11 +254,11 @@ namespace Keno
 			int count = 0;
 			foreach (Friend friend in friendsDictionary.Values)
 			{
-				if (friend.IsAsking)
+				if (friend.Gifts.Exists(gift => gift.Type.Equals("Ask")))
 				{
 					count++;
 				}
-				if (friend.IsSending)
+				if (friend.Gifts.Exists(gift => gift.Type.Equals("Send")))
 				{
 					count++;
 				}
@@ -283,6 +283,16 @@ namespace Keno
 		public void DeleteRequest(string requestID)
 		{
 			FB.API("/" + requestID, HttpMethod.DELETE, null);
+
+			// The gift leaves the inbox at once, so the lobby's badge counts the ones left.
+			foreach (Friend friend in friendsDictionary.Values)
+			{
+				friend.Gifts.RemoveAll(gift => gift.ID == requestID);
+			}
+			if (UpdateGiftsCountCallback != null)
+			{
+				UpdateGiftsCountCallback();
+			}
 		}
 
 		public void SendAppRequests(List<string> friendIDs, OGActionType actionType)

@@ -292,7 +292,7 @@ namespace Keno
 			if (isCurrencyInCredits) {
 				// Converts dollars to credits at the current bet per credit, e.g. $5.00 at a 0.25
 				// bet shows 20 credits. A currentBet of zero would make this division invalid.
-				long credit = (long)(cashInDollars / currentBet);
+				long credit = (long)System.Math.Round(cashInDollars * 100.0) / (long)(currentBet * 100.0);
 				gameUI.creditText.text = "CREDIT " + credit.ToString ("N0");
 			} else {
 				gameUI.creditText.text = "CASH $" + cashInDollars.ToString ("N0");

@@ -14,49 +14,39 @@ namespace Facebook.Unity
 	public interface IResult
 	{
 		string Error { get; }
-		string RawResult { get; }
 		IDictionary<string, object> ResultDictionary { get; }
 		bool Cancelled { get; }
 	}
 
-	public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+	public interface ILoginResult : IResult { }
 	public interface IGraphResult : IResult { Texture2D Texture { get; } }
-	public interface IAppRequestResult : IResult { string RequestID { get; } IEnumerable<string> To { get; } }
-	public interface IShareResult : IResult { string PostId { get; } }
+	public interface IAppRequestResult : IResult { }
+	public interface IShareResult : IResult { }
 
-	public enum HttpMethod { GET, POST, DELETE }
-	public enum OGActionType { SEND = 0, ASKFOR = 1, TURN = 2 }
+	public enum HttpMethod { GET, DELETE }
+	public enum OGActionType { SEND = 0, ASKFOR = 1 }
 
 	public class AccessToken
 	{
 		public static AccessToken CurrentAccessToken { get; internal set; }
 		public string UserId { get; private set; }
-		public string TokenString { get; private set; }
-		public IEnumerable<string> Permissions { get; private set; }
 
-		internal AccessToken(string userId, IEnumerable<string> permissions)
+		internal AccessToken(string userId)
 		{
 			UserId = userId;
-			TokenString = "local-token-" + userId;
-			Permissions = permissions == null ? new List<string>() : permissions.ToList();
 		}
 	}
 
 	internal sealed class Result : ILoginResult, IGraphResult, IAppRequestResult, IShareResult
 	{
 		public string Error { get; set; }
-		public string RawResult { get; set; }
 		public IDictionary<string, object> ResultDictionary { get; set; }
 		public bool Cancelled { get; set; }
-		public AccessToken AccessToken { get; set; }
 		public Texture2D Texture { get; set; }
-		public string RequestID { get; set; }
-		public IEnumerable<string> To { get; set; }
-		public string PostId { get; set; }
 
-		public static Result Failed(string error) { return new Result { Error = error, RawResult = Json.Serialize(new Dictionary<string, object> { { "error", error } }) }; }
+		public static Result Failed(string error) { return new Result { Error = error }; }
 
-		public static Result Ok(Dictionary<string, object> body) { return new Result { ResultDictionary = body, RawResult = Json.Serialize(body) }; }
+		public static Result Ok(Dictionary<string, object> body) { return new Result { ResultDictionary = body }; }
 	}
 
 	public static class FB
@@ -65,19 +55,11 @@ namespace Facebook.Unity
 		{
 			public List<string> To;
 			public OGActionType ActionType;
-			public string Data;
-			public string Message;
-			public string ObjectId;
-			public string Title;
 		}
 
 		public sealed class Share
 		{
-			public Uri ContentUrl;
 			public string Title;
-			public string Description;
-			public Uri PhotoUrl;
-			public string PostId;
 		}
 
 		public static readonly List<SentRequest> SentRequests = new List<SentRequest>();
@@ -86,17 +68,17 @@ namespace Facebook.Unity
 
 		private static Dictionary<string, object> graph;
 		private static string graphPath;
-		private static int requestCount;
 
-		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-		// The graph is read from KENO_FB_GRAPH at Init, like a fresh app start; a login keeps only while "me" is the same user.
+		// The graph is read from KENO_FB_GRAPH at Init, like a fresh app start; the login is kept on the device, as the SDK
+		// keeps its token, while "me" is the same user.
 		public static void Init(InitDelegate onInitComplete = null)
 		{
 			LoadGraph();
-			IsInitialized = true;
-			if (IsLoggedIn && MeId() != AccessToken.CurrentAccessToken.UserId) { LogOut(); }
+			string keptId = File.Exists(TokenPath()) ? File.ReadAllText(TokenPath()) : null;
+			if (keptId != null && keptId == MeId()) { AccessToken.CurrentAccessToken = new AccessToken(keptId); }
+			else { LogOut(); }
 			if (onInitComplete != null) { onInitComplete(); }
 		}
 
@@ -112,18 +94,14 @@ namespace Facebook.Unity
 			Result result;
 			if (string.IsNullOrEmpty(meId))
 			{
-				AccessToken.CurrentAccessToken = null;
+				LogOut();
 				result = Result.Failed("Login failed: no Facebook user in " + GraphPath());
 			}
 			else
 			{
-				AccessToken token = new AccessToken(meId, permissions);
-				AccessToken.CurrentAccessToken = token;
-				result = Result.Ok(new Dictionary<string, object>
-				{
-					{ "user_id", meId }, { "access_token", token.TokenString }, { "granted_permissions", token.Permissions.Cast<object>().ToList() }
-				});
-				result.AccessToken = token;
+				AccessToken.CurrentAccessToken = new AccessToken(meId);
+				File.WriteAllText(TokenPath(), meId);
+				result = Result.Ok(new Dictionary<string, object> { { "user_id", meId } });
 			}
 			if (callback != null) { callback(result); }
 		}
@@ -131,6 +109,7 @@ namespace Facebook.Unity
 		public static void LogOut()
 		{
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(TokenPath());
 		}
 
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
@@ -144,18 +123,15 @@ namespace Facebook.Unity
 			List<string> recipients = to == null ? new List<string>() : to.Where(id => !string.IsNullOrEmpty(id)).Distinct().ToList();
 			Result result;
 			if (!IsLoggedIn) { result = Result.Failed("An active access token must be used to send app requests."); }
-			else if (recipients.Count == 0) { result = new Result { Cancelled = true, RawResult = "{\"cancelled\":true}" }; }
+			else if (recipients.Count == 0) { result = new Result { Cancelled = true }; }
 			else
 			{
 				string stranger = recipients.FirstOrDefault(id => FindPerson(id, "friends") == null && FindPerson(id, "invitable_friends") == null);
 				if (stranger != null) { result = Result.Failed("(#2) Recipient " + stranger + " is not a friend of " + MeId()); }
 				else
 				{
-					string requestId = "req" + (++requestCount);
-					SentRequests.Add(new SentRequest { To = recipients, ActionType = actionType, Data = data, Message = message, ObjectId = objectId, Title = title });
-					result = Result.Ok(new Dictionary<string, object> { { "request", requestId }, { "to", recipients.Cast<object>().ToList() } });
-					result.RequestID = requestId;
-					result.To = recipients;
+					SentRequests.Add(new SentRequest { To = recipients, ActionType = actionType });
+					result = Result.Ok(new Dictionary<string, object> { { "to", recipients.Cast<object>().ToList() } });
 				}
 			}
 			if (callback != null) { callback(result); }
@@ -167,10 +143,8 @@ namespace Facebook.Unity
 			if (!IsLoggedIn) { result = Result.Failed("An active access token must be used to share."); }
 			else
 			{
-				string postId = MeId() + "_" + (Shares.Count + 1);
-				Shares.Add(new Share { ContentUrl = contentURL, Title = contentTitle, Description = contentDescription, PhotoUrl = photoURL, PostId = postId });
-				result = Result.Ok(new Dictionary<string, object> { { "postId", postId } });
-				result.PostId = postId;
+				Shares.Add(new Share { Title = contentTitle });
+				result = Result.Ok(new Dictionary<string, object> { { "postId", MeId() + "_" + Shares.Count } });
 			}
 			if (callback != null) { callback(result); }
 		}
@@ -184,6 +158,11 @@ namespace Facebook.Unity
 		{
 			string path = Environment.GetEnvironmentVariable("KENO_FB_GRAPH");
 			return string.IsNullOrEmpty(path) ? Path.Combine(AppContext.BaseDirectory, "Facebook", "graph.json") : path;
+		}
+
+		private static string TokenPath()
+		{
+			return Path.Combine(Application.persistentDataPath, "FacebookToken.txt");
 		}
 
 		private static void LoadGraph()
@@ -250,7 +229,6 @@ namespace Facebook.Unity
 				GraphList("apprequests").Remove(request);
 				return Result.Ok(new Dictionary<string, object> { { "success", true } });
 			}
-			if (method != HttpMethod.GET) { return Result.Failed("(#3) Unsupported " + method + " request: " + parts[0]); }
 
 			Dictionary<string, object> person = subject == meId ? Me() : FindPerson(subject, "friends") ?? FindPerson(subject, "invitable_friends");
 			if (segments.Length == 1)

@@ -19,7 +19,6 @@ namespace KenoServer
 	{
 		public string Username;
 		public string FacebookId;
-		public string DeviceId;
 		public string Name;
 		public string JoinedDate;
 		public byte[] SessionZip;
@@ -28,7 +27,6 @@ namespace KenoServer
 		public string Udid;
 		public string SessionName;
 		public int ManuallyModified;
-		public Dictionary<string, string> LastUpload;
 	}
 
 	public sealed class GameServer : IDisposable
@@ -40,7 +38,6 @@ namespace KenoServer
 		public readonly List<Dictionary<string, string>> CrashReports = new List<Dictionary<string, string>>();
 		public readonly List<Dictionary<string, string>> DeviceTokens = new List<Dictionary<string, string>>();
 		public readonly List<string> Deleted = new List<string>();
-		public readonly List<string> Requests = new List<string>();
 
 		private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 		private readonly object sync = new object();
@@ -51,7 +48,7 @@ namespace KenoServer
 		private Thread loop;
 
 		public string GameInfoJson { get; private set; }
-		public int GameInfoVersion { get; set; }
+		public int GameInfoVersion { get; private set; }
 		public int Port { get; private set; }
 		public TextWriter Log { get; set; }
 
@@ -59,11 +56,11 @@ namespace KenoServer
 		public GameServer(string gameInfoJson = null)
 		{
 			GameInfoJson = gameInfoJson ?? File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameInfo.json"));
-			GameInfoVersion = 1;
 			using (JsonDocument document = JsonDocument.Parse(GameInfoJson))
 			{
 				JsonElement root = document.RootElement;
 				JsonElement element;
+				GameInfoVersion = root.GetProperty("version").GetInt32();
 				if (root.TryGetProperty("bannerImages", out element)) { imageNames.AddRange(element.EnumerateArray().Select(e => e.GetString())); }
 				if (root.TryGetProperty("deals", out element))
 				{
@@ -133,7 +130,6 @@ namespace KenoServer
 			int status;
 			lock (sync)
 			{
-				Requests.Add(path);
 				status = Route(context, path.StartsWith(ApiPrefix) ? path.Substring(ApiPrefix.Length) : null, query);
 			}
 			TextWriter log = Log;
@@ -207,7 +203,6 @@ namespace KenoServer
 			}
 			if (!string.IsNullOrEmpty(facebookId)) { user.FacebookId = facebookId; }
 			if (!string.IsNullOrEmpty(fbname)) { user.Name = fbname; }
-			user.DeviceId = query.GetValueOrDefault("deviceId") ?? user.DeviceId;
 			return Reply(context, 200, Json(new Dictionary<string, object> { { "status", "success" }, { "isNewUser", isNew }, { "userDet", Details(user) } }));
 		}
 
@@ -229,7 +224,6 @@ namespace KenoServer
 			user.Udid = query.GetValueOrDefault("udid") ?? string.Empty;
 			user.SessionName = query.GetValueOrDefault("name") ?? string.Empty;
 			user.ManuallyModified = 0;
-			user.LastUpload = query;
 			string facebookId = query.GetValueOrDefault("facebookId");
 			if (!string.IsNullOrEmpty(facebookId)) { user.FacebookId = facebookId; }
 			return Reply(context, 200, Json(new Dictionary<string, object> { { "status", "success" }, { "sessionnumber", user.SessionNumber }, { "updatenumber", user.UpdateNumber } }));
