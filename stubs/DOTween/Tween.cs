@@ -16,7 +16,7 @@ namespace DG.Tweening
 
 	public enum Ease { Linear, InBack, OutQuad, InOutBack, OutBounce }
 	public enum LoopType { Restart, Yoyo }
-	public enum LogBehaviour { Default, Verbose, ErrorsOnly }
+	public enum LogBehaviour { ErrorsOnly = 2 }
 
 	// Thrown when a target is gone or a getter/setter fails: safe mode kills the whole tween silently.
 	sealed class TweenKilled : Exception { }

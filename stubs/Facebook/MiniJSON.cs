@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -85,20 +84,12 @@ namespace Facebook.MiniJSON
 				foreach (object item in (IList)value) { Write(writer, item); }
 				writer.WriteEndArray();
 			}
-			else if (value is char) { writer.WriteStringValue(value.ToString()); }
 			else if (value is sbyte || value is byte || value is short || value is ushort || value is int || value is uint || value is long)
 			{
 				writer.WriteNumberValue(Convert.ToInt64(value));
 			}
-			else if (value is ulong) { writer.WriteNumberValue((ulong)value); }
-			else if (value is decimal) { writer.WriteNumberValue((decimal)value); }
-			else if (value is float && float.IsFinite((float)value)) { writer.WriteNumberValue((float)value); }
-			else if (value is float || value is double)
-			{
-				double number = Convert.ToDouble(value);
-				if (double.IsFinite(number)) { writer.WriteNumberValue(number); }
-				else { writer.WriteStringValue(number.ToString(CultureInfo.InvariantCulture)); }
-			}
+			else if (value is float) { writer.WriteNumberValue((float)value); }
+			else if (value is double) { writer.WriteNumberValue((double)value); }
 			else { writer.WriteStringValue(value.ToString()); }
 		}
 	}

@@ -1,13 +1,8 @@
-// Stand-in for the TUNE attribution SDK (TuneSDK.Tune): measured sessions are counted.
+// Stand-in for the TUNE attribution SDK (TuneSDK.Tune): measured sessions go nowhere.
 namespace TuneSDK
 {
 	public class Tune
 	{
-		public static int MeasuredSessions { get; private set; }
-
-		public static void MeasureSession()
-		{
-			MeasuredSessions++;
-		}
+		public static void MeasureSession() { }
 	}
 }

@@ -8,9 +8,6 @@ namespace Prime31
 	public class AndroidNotificationConfiguration
 	{
 		public long secondsFromNow;
-		public string title;
-		public string subtitle;
-		public string tickerText;
 		public string smallIcon;
 		public string largeIcon;
 		public int requestCode = -1;
@@ -18,9 +15,6 @@ namespace Prime31
 		public AndroidNotificationConfiguration(long secondsFromNow, string title, string subtitle, string tickerText)
 		{
 			this.secondsFromNow = secondsFromNow;
-			this.title = title;
-			this.subtitle = subtitle;
-			this.tickerText = tickerText;
 		}
 	}
 

@@ -14,7 +14,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
 		public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Behaviour : Component
@@ -134,24 +133,11 @@ namespace UnityEngine
 
 	public sealed class AudioSource : Behaviour
 	{
-		bool m_Playing;
-		double m_StartTime;
-
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 
-		public bool isPlaying
-		{
-			get { return m_Playing && clip != null && (loop || Engine.s_Time - m_StartTime <= clip.length); }
-		}
-
-		public void Play()
-		{
-			m_Playing = true;
-			m_StartTime = Engine.s_Time;
-		}
-
-		public void Stop() { m_Playing = false; }
+		public void Play() { }
+		public void Stop() { }
 	}
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public static List<string> OpenedUrls { get; } = new List<string>();
 		public static bool QuitRequested { get; internal set; }
 		public static string ActiveSceneName { get { return s_ActiveScene < 0 ? "" : s_Scenes[s_ActiveScene].Key; } }
-		internal static int ActiveSceneIndex { get { return s_ActiveScene; } }
 		public static IEnumerable<GameObject> Objects { get { return s_Objects.FindAll(o => !o.m_Destroyed); } }
 
 		#region Host API
@@ -108,12 +107,6 @@ namespace UnityEngine
 			foreach (var load in loads)
 				LoadNow(load.Key, load.Value, true);
 			s_KeysDown = new HashSet<KeyCode>();
-		}
-
-		public static void Run(float seconds, float frame = 1 / 30f)
-		{
-			for (double elapsed = 0; elapsed < seconds - 1e-6; elapsed += frame)
-				Step((float)Math.Min(frame, seconds - elapsed));
 		}
 
 		public static void Reset()
@@ -553,17 +546,15 @@ namespace UnityEngine
 	{
 		internal bool m_Done;
 		public bool isDone { get { return m_Done; } }
-		public float progress { get { return m_Done ? 1 : 0; } }
 	}
 
 	public static class Time
 	{
 		public static float deltaTime { get { return Engine.s_DeltaTime; } }
-		public static float time { get { return (float)Engine.s_Time; } }
 		public static int frameCount { get { return Engine.s_FrameCount; } }
 	}
 
-	public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
+	public enum KeyCode { Escape = 27 }
 
 	public static class Input
 	{
@@ -577,15 +568,12 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public string name { get; internal set; }
-		public int buildIndex { get; internal set; }
 	}
 
 	public static class SceneManager
 	{
-		public static Scene GetActiveScene() { return new Scene { name = Engine.ActiveSceneName, buildIndex = Engine.ActiveSceneIndex }; }
+		public static Scene GetActiveScene() { return new Scene { name = Engine.ActiveSceneName }; }
 		public static void LoadScene(string sceneName) { Engine.RequestLoad(Engine.SceneIndex(sceneName), sceneName); }
-		public static void LoadScene(int sceneBuildIndex) { Engine.RequestLoad(sceneBuildIndex, "#" + sceneBuildIndex); }
 		public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.RequestLoad(Engine.SceneIndex(sceneName), sceneName); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Engine.RequestLoad(sceneBuildIndex, "#" + sceneBuildIndex); }
 	}
 }

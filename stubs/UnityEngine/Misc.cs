@@ -13,17 +13,7 @@ namespace UnityEngine
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 one { get { return new Vector2(1, 1); } }
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).x * (a - b).x + (a - b).y * (a - b).y < 1e-10f; }
-		public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
-		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public override bool Equals(object other) { return other is Vector2 v && x == v.x && y == v.y; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y); }
 	}
 
@@ -32,29 +22,14 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 
-		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-		public static Vector3 up { get { return new Vector3(0, 1, 0); } }
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a) { return a * d; }
-		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 
-		public static bool operator ==(Vector3 a, Vector3 b)
-		{
-			Vector3 d = a - b;
-			return d.x * d.x + d.y * d.y + d.z * d.z < 1e-10f;
-		}
-
-		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-		public override bool Equals(object other) { return other is Vector3 v && x == v.x && y == v.y && z == v.z; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z); }
 	}
 
@@ -68,7 +43,6 @@ namespace UnityEngine
 		public static Color white { get { return new Color(1, 1, 1, 1); } }
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
 		public static Color yellow { get { return new Color(1, 0.92156863f, 0.015686275f, 1); } }
-		public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
@@ -82,13 +56,6 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public static float Clamp01(float value) { return value < 0 ? 0 : value > 1 ? 1 : value; }
-		public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-		public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
-		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static int Max(int a, int b) { return a > b ? a : b; }
-		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 	}
 
 	public static class Random
@@ -101,20 +68,14 @@ namespace UnityEngine
 				return minInclusive;
 			return s_Random.Next(minInclusive, maxExclusive);
 		}
-
-		public static float Range(float minInclusive, float maxInclusive)
-		{
-			return minInclusive + (float)s_Random.NextDouble() * (maxInclusive - minInclusive);
-		}
 	}
 
-	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum LogType { Error = 0, Log = 3, Exception = 4 }
 
 	public static class Debug
 	{
 		public static void Log(object message) { Write(message, LogType.Log, ""); }
 		public static void LogError(object message) { Write(message, LogType.Error, "[error] "); }
-		public static void LogException(System.Exception exception) { Engine.LogException(exception); }
 
 		static void Write(object message, LogType type, string prefix)
 		{
@@ -282,11 +243,10 @@ namespace UnityEngine
 	public sealed class Sprite : Object
 	{
 		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
 		{
-			return new Sprite { texture = texture, rect = rect, name = texture == null ? "" : texture.name };
+			return new Sprite { texture = texture, name = texture == null ? "" : texture.name };
 		}
 	}
 
@@ -367,18 +327,17 @@ namespace UnityEngine
 
 	public class TouchScreenKeyboard
 	{
-		public enum Status { Visible, Done, Canceled }
+		public enum Status { Visible, Done }
 
 		internal static TouchScreenKeyboard s_Current;
 
 		public string text { get; set; }
 		public Status status { get; private set; }
-		public bool active { get; set; }
 		public static bool visible { get { return s_Current != null && s_Current.status == Status.Visible; } }
 
 		public static TouchScreenKeyboard Open(string text)
 		{
-			s_Current = new TouchScreenKeyboard { text = text ?? "", status = Status.Visible, active = true };
+			s_Current = new TouchScreenKeyboard { text = text ?? "", status = Status.Visible };
 			return s_Current;
 		}
 
@@ -389,7 +348,6 @@ namespace UnityEngine
 				throw new System.InvalidOperationException("No keyboard is open");
 			s_Current.text = text ?? "";
 			s_Current.status = Status.Done;
-			s_Current.active = false;
 		}
 	}
 }

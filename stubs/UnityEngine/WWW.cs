@@ -35,7 +35,6 @@ namespace UnityEngine
 
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
 			{
 				try
@@ -53,7 +52,6 @@ namespace UnityEngine
 			Task.Run(() => Fetch(target, form));
 		}
 
-		public string url { get; private set; }
 		public bool isDone { get { return m_Done; } }
 		public string error { get { return m_Done ? m_Error : null; } }
 		public byte[] bytes { get { return m_Done && m_Bytes != null ? m_Bytes : new byte[0]; } }
