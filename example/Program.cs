@@ -219,7 +219,7 @@ namespace KenoExample
 			string[] args = words.Skip(index + 1).ToArray();
 			// One word for each argument, the rest of the line for the last; a callback parameter prints its answer
 			MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == methodName &&
-				(args.Length == 0 || Words(m).Length > 0) && Words(m).Count(p => !p.HasDefaultValue) <= args.Length);
+				(args.Length == 0 || WordParameters(m).Length > 0) && WordParameters(m).Count(p => !p.HasDefaultValue) <= args.Length);
 			if (method == null)
 			{
 				Console.WriteLine(type.Name + " has no public method " + methodName + " taking " + args.Length + " argument(s)");
@@ -236,7 +236,7 @@ namespace KenoExample
 				return false;
 			}
 
-			List<ParameterInfo> texts = Words(method).ToList();
+			List<ParameterInfo> texts = WordParameters(method).ToList();
 			int given = Math.Min(args.Length, texts.Count);
 			object[] values = new object[method.GetParameters().Length];
 			foreach (ParameterInfo p in method.GetParameters())
@@ -273,7 +273,7 @@ namespace KenoExample
 			return true;
 		}
 
-		static ParameterInfo[] Words(MethodInfo method)
+		static ParameterInfo[] WordParameters(MethodInfo method)
 		{
 			return method.GetParameters().Where(p => !typeof(Delegate).IsAssignableFrom(p.ParameterType)).ToArray();
 		}
