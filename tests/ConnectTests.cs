@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using KenoServer;
 using Prime31;
 using UnityEngine;
@@ -31,6 +36,73 @@ namespace Keno.Tests
 		{
 			RunUntil(() => Engine.ActiveSceneName == "Lobby" && MainController.Instance != null, 30);
 			Run(0.5f);
+		}
+
+		// Sits between the game and the server stand-in: a path ending in a key of Faults gets that status, or no answer
+		// for 0; the rest are passed on
+		sealed class Proxy : IDisposable
+		{
+			public readonly ConcurrentDictionary<string, int> Faults = new ConcurrentDictionary<string, int>();
+			readonly HttpListener listener = new HttpListener();
+			readonly HttpClient client = new HttpClient();
+			readonly ConcurrentBag<HttpListenerContext> unanswered = new ConcurrentBag<HttpListenerContext>();
+
+			public Proxy(int target)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				listener.Start();
+				Environment.SetEnvironmentVariable("KENO_SERVER", "127.0.0.1:" + port);
+				new Thread(() =>
+				{
+					while (listener.IsListening)
+					{
+						try { Answer(listener.GetContext(), target); }
+						catch (Exception) { }
+					}
+				}) { IsBackground = true }.Start();
+			}
+
+			void Answer(HttpListenerContext context, int target)
+			{
+				int status = Faults.Where(f => context.Request.Url.AbsolutePath.EndsWith(f.Key)).Select(f => f.Value).DefaultIfEmpty(-1).First();
+				if (status == 0)
+				{
+					unanswered.Add(context);
+					return;
+				}
+				byte[] body = new byte[] { (byte)'!' };
+				if (status < 0)
+				{
+					HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), "http://127.0.0.1:" + target + context.Request.Url.PathAndQuery);
+					if (context.Request.HasEntityBody)
+					{
+						MemoryStream sent = new MemoryStream();
+						context.Request.InputStream.CopyTo(sent);
+						request.Content = new ByteArrayContent(sent.ToArray());
+						request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+					}
+					HttpResponseMessage response = client.Send(request);
+					status = (int)response.StatusCode;
+					body = response.Content.ReadAsByteArrayAsync().Result;
+				}
+				context.Response.StatusCode = status;
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
+			}
+
+			public void Dispose()
+			{
+				listener.Close();
+			}
+		}
+
+		int ErrorAlerts()
+		{
+			return Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<CustomAlert>() != null && go.GetComponent<CustomAlert>().titleText.text == "Error!");
 		}
 
 		[Fact]
@@ -73,6 +145,44 @@ namespace Keno.Tests
 			RunUntilLobby();
 			Assert.True(Globals.Instance.IsOffline);
 			Assert.Equal(55500, Cash);
+		}
+
+		[Fact]
+		public void ServerErrorsAndUnansweredRequestsFailTheConnectionOnce()
+		{
+			string data = Path.Combine(dataDir, ".Data");
+			using (Proxy proxy = new Proxy(server.Port))
+			{
+				// An image pack that fails is left for the next scene
+				proxy.Faults["images/Version_1.zip"] = 500;
+				StartGame(false);
+				Run(1);
+				Assert.Empty(exceptions);
+				Assert.Equal(0, Data.Instance.GameImagesResetTimestamp);
+				Tap("Facebook Connect");
+				RunUntil(() => Alert("Congratulations!") != null, 30);
+				RunUntil(() => server.Users.ContainsKey("1001") && server.Users["1001"].SessionZip != null);
+
+				// Game info, then the session, missing here and answered with an error
+				foreach (string[] fault in new[] { new[] { "game-info/download.json", "GameInfo.binary" }, new[] { "users/get-static-session.json", "Session.binary" } })
+				{
+					proxy.Faults.Clear();
+					proxy.Faults[fault[0]] = 500;
+					File.Delete(Path.Combine(data, fault[1]));
+					Relaunch(true);
+					RunUntil(() => Alert("Error!") != null, 30);
+					Assert.Empty(exceptions);
+				}
+
+				// The server lost the Facebook player and its account check never answers: one failure after the timeout
+				proxy.Faults.Clear();
+				proxy.Faults["users/check.json"] = 0;
+				server.Users.Clear();
+				Relaunch(true);
+				RunUntil(() => Alert("Error!") != null, 30);
+				Run(12);
+				Assert.Equal(1, ErrorAlerts());
+			}
 		}
 
 		[Fact]

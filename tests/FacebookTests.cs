@@ -113,6 +113,17 @@ namespace Keno.Tests
 			Assert.Equal(OGActionType.SEND, FB.SentRequests[0].ActionType);
 			Assert.Single(Rows<FacebookGift>());
 
+			// No ad ready: the video path keeps the 250 and the entry is gone
+			typeof(AdManager).GetProperty("IsReady").SetValue(AdManager.Instance, false);
+			cash = Cash;
+			Tap("Accept");
+			Tap("Watch Video");
+			Run(1);
+			Assert.Equal(cash + 25000, Cash);
+			Assert.Empty(Rows<FacebookGift>());
+			Tap("Close");
+			Run(0.1f);
+
 			// Closing pools the rows and reopening reuses them; Dana, sent to, cannot be picked again
 			Tap("GiftsTab");
 			Tap("Send Gifts");

@@ -271,6 +271,15 @@ namespace Keno.Tests
 			Assert.Equal("MoreGame2", games.banners[1].GetComponent<UnityEngine.UI.Image>().sprite.name);
 			Tap("MoreGame2");
 			Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.norbetra.slots" }, Engine.OpenedUrls);
+
+			// A game with no banner image is hidden; the banners after it are still set
+			Tap("Close");
+			Data.Instance.m_MoreGames[0].ObjectCode = "MoreGame9";
+			Tap("MoreGames");
+			Run(0.1f);
+			games = Find<MoreGames>();
+			Assert.Equal(new[] { false, true, false }, games.banners.Select(b => b.activeSelf));
+			Assert.Equal("MoreGame2", games.banners[1].GetComponent<UnityEngine.UI.Image>().sprite.name);
 		}
 
 		[Fact]

@@ -201,7 +201,7 @@ namespace Keno.Tests
 						Assert.Equal(20, draw.Count);
 						Assert.Equal(20, draw.Distinct().Count(n => n >= 1 && n <= 80));
 						int early = draw.Take(10).Count(marks.Contains), hits = draw.Count(marks.Contains);
-						Assert.True(early >= first && hits >= first + second, room + "/" + spots + ": " + string.Join(",", draw));
+						Assert.True(early == first && hits == first + second, room + "/" + spots + ": " + string.Join(",", draw));
 						Assert.True(room < 3 || (early == 2 && hits == 5), string.Join(",", draw));
 					}
 				}

@@ -164,6 +164,7 @@ namespace Keno
 								AdManager.Instance.ShowAd(OnVideoWatchedForFBGifting);
 							}
 							else {
+								OnVideoWatchedForFBGifting(false);
 								Globals.Instance.ShowCustomAlert()
 									.SetSize(new Vector2(1024, 512f))
 									.SetTitle("No Internet")
@@ -185,8 +186,9 @@ namespace Keno
 		}
 
 		/// <summary>
-		/// The ad calls this with whether it paid out. Without a reward, only the 250 already
-		/// credited on the video path remains, and the entry is still removed.
+		/// The ad calls this with whether it paid out, and the video path with false when no ad is
+		/// ready. Without a reward, only the 250 already credited on the video path remains, and the
+		/// entry is still removed.
 		/// </summary>
 		void OnVideoWatchedForFBGifting(bool isRewarded) {
 			if(isRewarded) {

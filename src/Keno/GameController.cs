@@ -663,7 +663,7 @@ namespace Keno
 					selectedNumbersIndices.RemoveAt (0);
 					mandatory1Matching--;
 				} else {
-					if(!contains)
+					if(!contains && !selectedNumbersIndices.Contains (ranNumber))
 						numbersToBeDropped.Add (ranNumber);
 				}
 			}
@@ -703,7 +703,7 @@ namespace Keno
 					selectedNumbersIndices.RemoveAt (0);
 					mandatory2Matching--;
 				} else {
-					if (!contains)
+					if (!contains && !selectedNumbersIndices.Contains (ranNumber))
 						numbersToBeDropped.Add (ranNumber);
 				}
 			}

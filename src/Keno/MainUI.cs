@@ -365,9 +365,8 @@ namespace Keno
 			SoundManager.PlaySFX("Collect");
 			Transform effects = Globals.Instance.Instantiate<Transform>("WinAmountText", false);
 			effects.SetParent(parent.transform, false);
-			// The parent's world position is reused as a local offset and dropped by 50 units; the
-			// floating text is destroyed after 1.5 s.
-			effects.localPosition = new Vector3(parent.transform.position.x, parent.transform.position.y - 50, 0);
+			// The text shows 50 units below the parent's centre and is destroyed after 1.5 s.
+			effects.localPosition = new Vector3(0, -50, 0);
 			effects.GetComponent<Text>().text = "+$" + amount;
 			Destroy(effects.gameObject, 1.5f);
 		}

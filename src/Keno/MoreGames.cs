@@ -30,7 +30,8 @@ namespace Keno
 				{
 					//find index of banner image from banner image list stored in Hierarchy
 					int index = bannerImages.FindIndex(item => item.name == Data.Instance.m_MoreGames[i].ObjectCode);
-					//assign image to corresponding banner game objects
+					//assign image to corresponding banner game objects; a game with no image is hidden
+					if(index < 0) { banners[i].SetActive(false); continue; }
 					banners[i].GetComponent<Image>().sprite = bannerImages[index];
 				}
 			}

@@ -99,12 +99,13 @@ namespace Keno
 		private void Shake()
 		{
 			Sequence sequence = DOTween.Sequence ();
-			// Taps are off while the shake runs, so repeated taps do not pile up shakes. The text
-			// moves 10 units right and left, about 0.1 s in all.
+			// Taps are off while the shake runs, so repeated taps do not pile up shakes; they come back
+			// after it unless the Switch view is shown. The text moves 10 units right and left, about
+			// 0.1 s in all.
 			sequence.OnStart (() => { numberCanvasGroup.interactable = false; });
 			sequence.Append (numberText.rectTransform.DOAnchorPosX (10, 0.025f).SetEase(Ease.Linear).SetLoops(2, LoopType.Yoyo));
 			sequence.Append (numberText.rectTransform.DOAnchorPosX (-10, 0.025f).SetEase(Ease.Linear).SetLoops(2, LoopType.Yoyo));
-			sequence.OnComplete (() => { numberCanvasGroup.interactable = true; });
+			sequence.OnComplete (() => { numberCanvasGroup.interactable = GameController.Instance.CurrentCard != Card.Switch; });
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace Keno
 
     public class RalnoNix : MonoBehaviour
     {
-        public const string SOCIAL_KENESIS_URL = "http://casino.example/api/v1";
+        public const string SOCIAL_KENESIS_URL = "https://casino.example/api/v1";
         public const string GAME_CODE = "/kenoandriod";
         public const string APP_VERSION = "1.0";
         public const string FILE_FORMAT = "json";
@@ -262,7 +262,7 @@ namespace Keno
             WWWRequest request = new WWWRequest(new WWW(url), 10);
             yield return StartCoroutine(request);
 
-            if (request.IsCompleted)
+            if (request.IsCompleted && request.IsSuccess)
             {
                 WriteFile(dataDirectory, "GameInfo.zip", request.Bytes, null);
 
@@ -332,6 +332,7 @@ namespace Keno
                     ConnectionState = ConnectionStates.ConnectionFailed;
                 }
                 requestObj.Reset();
+                if (!requestObj.IsCompleted) { yield break; }
             }
 
             url += "&deviceId=" + WWW.EscapeURL(SystemInfo.deviceUniqueIdentifier) +
@@ -547,7 +548,7 @@ namespace Keno
             WWWRequest request = new WWWRequest(new WWW(url), 10);
             yield return StartCoroutine(request);
 
-            if (request.IsCompleted)
+            if (request.IsCompleted && request.IsSuccess)
             {
                 WriteFile(dataDirectory, "Session.zip", request.Bytes, null);
 
@@ -786,7 +787,7 @@ namespace Keno
             WWWRequest request = new WWWRequest(new WWW(url), 120);
             yield return StartCoroutine(request);
 
-            if (request.IsCompleted)
+            if (request.IsCompleted && request.IsSuccess)
             {
                 WriteFile(dataDirectory, bundleName, request.Bytes, null);
                 yield return StartCoroutine(UnzipFile(dataDirectory + bundleName, dataDirectory));

@@ -190,10 +190,10 @@ namespace Keno
 				MainController.Instance.mainUI.ShowWinAmount (totalReward, MainController.Instance.mainUI.SpecialBonus.gameObject);
 
 				MainController.Instance.StartChipsAnimation (MainController.Instance.mainUI.specialBonusGlow.gameObject.transform.position, 15, SetDefaults);
-				SetDefaults();
-				ResetTimer();
-				RalnoNix.Instance.UploadSession();
 			}
+			SetDefaults();
+			ResetTimer();
+			RalnoNix.Instance.UploadSession();
 		}
 
 		private void OnCollectButtonClicked()

@@ -63,7 +63,8 @@ namespace UnityEngine
 
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 
-		// The game's server host casino.example is sent to KENO_SERVER (default 127.0.0.1 and KENO_SERVER_PORT or 5080).
+		// The game's server host casino.example (https) is sent to KENO_SERVER (default 127.0.0.1 and KENO_SERVER_PORT or
+		// 5080), where the server stand-in answers plain HTTP on loopback.
 		static string Rewrite(string url)
 		{
 			if (!Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !string.Equals(uri.Host, "casino.example", StringComparison.OrdinalIgnoreCase))
