@@ -100,11 +100,6 @@ namespace Keno.Tests
 			}
 		}
 
-		int ErrorAlerts()
-		{
-			return Engine.Objects.Count(go => go != null && go.activeInHierarchy && go.GetComponent<CustomAlert>() != null && go.GetComponent<CustomAlert>().titleText.text == "Error!");
-		}
-
 		[Fact]
 		public void J1_SessionNewerOnServerIsDownloaded()
 		{
@@ -181,7 +176,8 @@ namespace Keno.Tests
 				Relaunch(true);
 				RunUntil(() => Alert("Error!") != null, 30);
 				Run(12);
-				Assert.Equal(1, ErrorAlerts());
+				Assert.Equal(1, Engine.Objects.Where(go => go != null && go.activeInHierarchy).Select(go => go.GetComponent<CustomAlert>())
+					.Count(a => a != null && a.titleText.text == "Error!"));
 			}
 		}
 
